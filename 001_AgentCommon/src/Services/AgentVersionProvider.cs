@@ -1,0 +1,17 @@
+using NuGet.Versioning;
+using Brinefen.Agent.DataModels.Interfaces.Configuration;
+using Velopack.Locators;
+
+namespace Agent.Common.Services;
+
+public class AgentVersionProvider : IAgentVersionProvider
+{
+    /// <summary>
+    /// Null when Velopack cannot locate an installed package, so callers must handle a missing
+    /// version.
+    /// </summary>
+    public SemanticVersion? GetCurrentAgentVersion()
+    {
+        return VelopackLocator.CreateDefaultForPlatform(null).CurrentlyInstalledVersion;
+    }
+}

@@ -1,0 +1,8 @@
+using Serilog;
+
+namespace Brinefen.Agent.Features.SyncEngine;
+
+/// <summary>
+/// Callback with no arguments, used by timer code in the sync engine.
+/// </summary>
+public delegate void TimerCallback0();
