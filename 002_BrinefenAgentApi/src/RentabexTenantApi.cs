@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using CSharpFunctionalExtensions;
 using Brinefen.Agent.Api.Contracts;
 using Brinefen.Agent.Api.Flurl;
+using Flurl;
 using Flurl.Http;
 using Serilog;
 using Brinefen.Agent.DataModels.Contracts.Monitoring;

@@ -23,7 +23,7 @@ namespace Brinefen.Agent.Rtc.Phoenix
         /// </summary>
         private static int _refCounter;
 
-        private static readonly JsonSerializerOptions SerializeOptions = BrinefenJsonSerializerOptions.Create(ignoreNullValues:false, ignoreCase:true);
+        private static readonly JsonSerializerOptions SerializeOptions = new(BrinefenJsonSerializerOptions.Create(omitNulls: false)) { PropertyNameCaseInsensitive = true };
 
         public static PhoenixEnvelope MakeEnvelope(string topic, string @event, string? @ref = null, object? message = null)
         {

@@ -42,7 +42,7 @@ public class PhoenixEnvelope : IPhoenixEnvelope
         {
             try
             {
-                return JsonSerializer.Deserialize<T>(rawPayload.GetRawText(), BrinefenJsonSerializerOptions.Create(ignoreNullValues: false, ignoreCase: true))!;
+                return JsonSerializer.Deserialize<T>(rawPayload.GetRawText(), new JsonSerializerOptions(BrinefenJsonSerializerOptions.Create(omitNulls: false)) { PropertyNameCaseInsensitive = true })!;
             }
             catch
             {

@@ -49,7 +49,7 @@ namespace Brinefen.Agent.Services.Snmp
             catch (Lextm.SharpSnmpLib.Messaging.TimeoutException)
             {
                 Logger.Warning("SNMP v3 request timed out");
-                return new SnmpGetResult(SnmpDeviceStatus.Timeout);
+                return new SnmpGetResult(SnmpDeviceStatus.Unavailable);
             }
             catch (ErrorException ee) when (
                 ee.Body.Pdu().ErrorStatus.ToErrorCode() == ErrorCode.NoSuchName)

@@ -149,7 +149,7 @@ public class HardwareInformationCollector : IHardwareInformationCollector
             // on this path.
             return Task.FromResult<IDiskSpaceInfo>(systemDrive == null 
                 ? new DiskSpaceInfo(0, 0) 
-                : new DiskSpaceInfo(total: systemDrive.TotalSize, free: systemDrive.AvailableFreeSpace));
+                : new DiskSpaceInfo(totalBytes: systemDrive.TotalSize, freeBytes: systemDrive.AvailableFreeSpace));
         }
         catch (UnauthorizedAccessException ex)
         {

@@ -24,8 +24,8 @@ public sealed class OsInfo : IOsInfo
     /// <inheritdoc />
     public override string ToString()
     {
-        // For example, a compatible rocky 9.3 under RHEL prints "rocky 9.3 (RHEL-compatible)";
-        // without a DistroId it prints "RHEL 9.3".
+        // For example, a compatible rocky 9.3 under RHEL prints "rocky 9.3 (Rhel-compatible)";
+        // without a DistroId it prints "Rhel 9.3".
         return IsFamilyCompatible && !string.IsNullOrEmpty(DistroId)
             ? $"{DistroId} {Version} ({Type}-compatible)"
             : $"{Type} {Version}";
@@ -43,11 +43,11 @@ public static class OsTypeExtensions
 
     /// <summary>RHEL, Rocky Linux and Oracle Linux are considered RHEL-based.</summary>
     public static bool IsRhelBased(this OsType osType) =>
-        osType is OsType.RHEL or OsType.RockyLinux or OsType.OracleLinux;
+        osType is OsType.Rhel or OsType.RockyLinux or OsType.OracleLinux;
 
     /// <summary>
     /// Indicates whether the OS type belongs to a supported Debian- or RHEL-based family.
     /// </summary>
     public static bool IsSupported(this OsType osType) =>
-        osType is OsType.Debian or OsType.Ubuntu or OsType.RHEL or OsType.RockyLinux or OsType.OracleLinux;
+        osType is OsType.Debian or OsType.Ubuntu or OsType.Rhel or OsType.RockyLinux or OsType.OracleLinux;
 }

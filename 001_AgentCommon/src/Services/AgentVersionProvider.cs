@@ -12,6 +12,7 @@ public class AgentVersionProvider : IAgentVersionProvider
     /// </summary>
     public SemanticVersion? GetCurrentAgentVersion()
     {
-        return VelopackLocator.CreateDefaultForPlatform(null).CurrentlyInstalledVersion;
+        var version = VelopackLocator.CreateDefaultForPlatform(null).CurrentlyInstalledVersion;
+        return version is null ? null : SemanticVersion.Parse(version.ToString());
     }
 }

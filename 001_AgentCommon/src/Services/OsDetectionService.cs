@@ -97,7 +97,7 @@ public class OsDetectionService : IOsDetectionService
                 "ubuntu" => OsType.Ubuntu,
                 "redhat" or "rhel" => OsType.Rhel,
                 "fedora" => OsType.Fedora,
-                "centos" => OsType.Centos,
+                "centos" => OsType.CentOs,
                 "alpine" => OsType.Alpine,
                 _ => OsType.Linux
             };

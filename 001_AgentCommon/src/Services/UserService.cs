@@ -61,7 +61,7 @@ public class UserService(IPosixProcessService processService) : IUserService
 
         foreach (var entry in entries)
         {
-            if (entry.Kind != ProcessOutputEntryKind.StdOut) continue;
+            if (entry.Kind != ProcessOutputEntryKind.Output) continue;
 
             // Expected columns: session id, uid, user name, seat; lines with fewer fields are
             // skipped. int.Parse throws if the uid column is not numeric.
@@ -86,7 +86,7 @@ public class UserService(IPosixProcessService processService) : IUserService
 
         // Every stdout line must contain "user" or "yes", which fits the two values printed for
         // Class and Active; any stderr line makes the session invalid.
-        return output.Output.Entries.All(line => line.Kind == ProcessOutputEntryKind.StdOut && (line.Text.Contains("user") || line.Text.Contains("yes")));
+        return output.Output.Entries.All(line => line.Kind == ProcessOutputEntryKind.Output && (line.Text.Contains("user") || line.Text.Contains("yes")));
     }
 
     private bool IsActiveX11UserSession(string sessionId)
@@ -100,7 +100,7 @@ public class UserService(IPosixProcessService processService) : IUserService
             return false;
         }
 
-        var values = output.Output.Entries.Where(line => line.Kind == ProcessOutputEntryKind.StdOut).Select(line => line.Text.Trim()).ToList();
+        var values = output.Output.Entries.Where(line => line.Kind == ProcessOutputEntryKind.Output).Select(line => line.Text.Trim()).ToList();
 
         // Exactly three values, in the order requested: Type, Class, Active.
         return values.Count == 3 && values[0] == "x11" && values[1] == "user" && values[2] == "yes";
@@ -119,7 +119,7 @@ public class UserService(IPosixProcessService processService) : IUserService
             return 0;
         }
 
-        var timestampLine = output.Output.Entries.FirstOrDefault(line => line.Kind == ProcessOutputEntryKind.StdOut);
+        var timestampLine = output.Output.Entries.FirstOrDefault(line => line.Kind == ProcessOutputEntryKind.Output);
         if (timestampLine == null)
         {
             return 0;

@@ -23,12 +23,12 @@ public class SnmpGetResult : ISnmpGetResult
 	}
 
 	/// <summary>
-	/// Having any results, even an empty sequence, implies Up; the sequence is copied when the
+	/// Having any results, even an empty sequence, implies Ok; the sequence is copied when the
 	/// object is built.
 	/// </summary>
 	public SnmpGetResult(IEnumerable<ISnmpOidResult> results)
 	{
-		DeviceStatus = SnmpDeviceStatus.Up;
+		DeviceStatus = SnmpDeviceStatus.Ok;
 		OidResults = results.ToList();
 	}
 }

@@ -3,7 +3,7 @@ using Brinefen.Agent.DataModels.Interfaces.Configuration.DeviceOptions.Snmp;
 namespace Brinefen.Agent.DataModels.Contracts.Snmp;
 
 /// <summary>
-/// Immutable; Status defaults to Good when a value was read.
+/// Immutable; Status defaults to Ok when a value was read.
 /// </summary>
 public class SnmpOidResult : ISnmpOidResult
 {
@@ -11,7 +11,7 @@ public class SnmpOidResult : ISnmpOidResult
 	public string Value { get; }
 	public SnmpMonitorStatus Status { get; }
 
-	public SnmpOidResult(string oid, string value, SnmpMonitorStatus status = SnmpMonitorStatus.Good)
+	public SnmpOidResult(string oid, string value, SnmpMonitorStatus status = SnmpMonitorStatus.Ok)
 	{
 		Oid = oid;
 		Value = value;

@@ -20,9 +20,9 @@ public class SnmpValueDto : ISnmpValueDto
 
 
 	/// <summary>
-	/// Status defaults to Good unless an error status is passed in.
+	/// Status defaults to Ok unless an error status is passed in.
 	/// </summary>
-	public SnmpValueDto(ulong monitorId, string value, SnmpMonitorStatus status = SnmpMonitorStatus.Good)
+	public SnmpValueDto(ulong monitorId, string value, SnmpMonitorStatus status = SnmpMonitorStatus.Ok)
 	{
 		MonitorId = monitorId;
 		Value = value;

@@ -6,7 +6,6 @@ using Serilog;
 using Brinefen.Agent.DataModels.Interfaces.ActionQueue;
 using Brinefen.Agent.DataModels.Interfaces.Hosting.Abstractions;
 using Brinefen.Agent.DataModels.Interfaces.SyncEngine;
-using Brinefen.Agent.DataModels.Interfaces.Timers;
 
 namespace Brinefen.Agent.Features.SyncEngine;
 

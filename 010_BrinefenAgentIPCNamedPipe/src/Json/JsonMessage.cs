@@ -22,12 +22,12 @@ public class JsonMessage<TType> : MessageBase<TType> where TType : Enum
     /// </summary>
     public override TType Type => (TType)Enum.ToObject(typeof(TType), header.MessageType);
 
-    public static JsonMessage<TType> Create(TType type, object payload, Guid? answerTo = null)
+    public static JsonMessage<TType> Create(TType type, object? payload, Guid? answerTo = null)
     {
         // Serializes with the runtime type so that derived-type properties are kept; a null
-        // payload throws here.
-        string json = System.Text.Json.JsonSerializer.Serialize(payload, payload.GetType(), BrinefenJsonSerializerOptions.Create(false, true));
-        byte[] contentBytes = Encoding.UTF8.GetBytes(json);
+        // payload is sent as an empty body.
+        byte[] contentBytes = payload is null ? []
+            : Encoding.UTF8.GetBytes(System.Text.Json.JsonSerializer.Serialize(payload, payload.GetType(), BrinefenJsonSerializerOptions.Create(false, true)));
         MessageHeader header = new MessageHeader
         {
             Guid = answerTo ?? Guid.NewGuid(),

@@ -40,7 +40,7 @@ public class DebianDependencyManager(
     }
 
     public override Task<IPackageManager?> GetPackageManagerAsync(CancellationToken cancellationToken = default) =>
-        _packageManagerResolver.ResolveAsync(PackageManagerType.APT, cancellationToken);
+        _packageManagerResolver.ResolveAsync(PackageManagerType.Apt, cancellationToken);
 
     public override async Task InstallDotNetPrerequisitesAsync(CancellationToken cancellationToken)
     {

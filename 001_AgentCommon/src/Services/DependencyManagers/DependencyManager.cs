@@ -64,8 +64,8 @@ public abstract class DependencyManager : IDependencyManager
             if (!await packageManager.IsPackageInstalledAsync(prerequisite, cancellationToken))
             {
                 Logger.Information("Installing prerequisite: {Prerequisite}", prerequisite);
-                // Without force, the index is refreshed at most once a day, so repeated
-                // prerequisites do not refresh it again.
+                // Without force, the index is refreshed at most once per manager instance, and
+                // not while it is under a day old, so repeated prerequisites do not refresh it again.
                 await packageManager.UpdatePackageIndexAsync(false, cancellationToken);
                 await packageManager.InstallPackageAsync(prerequisite, cancellationToken);
             }

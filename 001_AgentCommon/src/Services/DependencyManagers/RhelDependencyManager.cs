@@ -40,11 +40,11 @@ public class RhelDependencyManager(
     {
         // dnf is preferred; yum is tried only when dnf cannot be resolved, and null means neither
         // is available.
-        var dnfManager = await _packageManagerResolver.ResolveAsync(PackageManagerType.DNF, cancellationToken);
+        var dnfManager = await _packageManagerResolver.ResolveAsync(PackageManagerType.Dnf, cancellationToken);
         if (dnfManager is not null)
             return dnfManager; 
 
-        var yumManager = await _packageManagerResolver.ResolveAsync(PackageManagerType.YUM, cancellationToken);
+        var yumManager = await _packageManagerResolver.ResolveAsync(PackageManagerType.Yum, cancellationToken);
         if (yumManager is not null)
         {
             Logger.Debug("Using fallback package manager: Yum");

@@ -15,7 +15,7 @@ namespace Agent.Common.Services.Managers;
 /// Abstract base class for package managers.
 /// Provides command availability and package index update checks, and abstract methods for manager-specific logic.
 /// </summary>
-public abstract class BasePackageManager(ICommandLocator locator, ILogger logger) : IPackageManager
+public abstract partial class BasePackageManager
 {
     /// <summary>
     /// Package names are interpolated into command-line strings, so only a leading letter or digit
@@ -24,48 +24,7 @@ public abstract class BasePackageManager(ICommandLocator locator, ILogger logger
     /// </summary>
     private static readonly Regex PackageNameRegex = new(@"^[A-Za-z0-9][A-Za-z0-9._+:~-]*$", RegexOptions.Compiled);
 
-    protected ILogger Logger { get; } = logger.ForContext(Serilog.Core.Constants.SourceContextPropertyName, nameof(BasePackageManager));
-
-    protected ICommandLocator Locator { get; } = locator;
-    public abstract PackageManagerType ManagerType { get; }
-
     public string Name => ManagerType.ToString().ToLowerInvariant();
-
-    /// <summary>
-    /// Applies to install commands only; list, query and refresh calls pass their own shorter
-    /// timeouts.
-    /// </summary>
-    protected int InstallTimeoutSeconds { get; } = 900;
-
-    public async Task<bool> ExistsAsync(CancellationToken ct = default)
-    {
-        using var _ = LogScope.Push();
-        return await Locator.ExistsAsync(Name, ct);
-    }
-
-    public abstract Task<IPackageInfo[]> ListPackagesAsync(CancellationToken ct = default);
-
-    public abstract Task<IPackageInfo[]> FindPackagesAsync(string[] packages, CancellationToken cancellationToken = default);
-
-    public async Task<bool> UpdatePackageIndexAsync(bool force, CancellationToken ct = default)
-    {
-        using var _ = LogScope.Push();
-        // With force set the age check is skipped entirely, so a failing timestamp lookup cannot
-        // block a forced refresh.
-        if (!force  && !await IsUpdateRequiredAsync(ct))
-        {
-            Logger.Debug("Package index is up to date, skipping update");
-            return true;
-        }
-
-        Logger.Debug("Updating package index");
-        return await UpdatePackageIndexInternalAsync(ct);
-    }
-
-    /// <summary>
-    /// Internal implementation of package index update logic.
-    /// </summary>
-    protected abstract Task<bool> UpdatePackageIndexInternalAsync(CancellationToken ct = default);
 
     public async Task<bool> IsUpdateRequiredAsync(CancellationToken ct)
     {
@@ -100,14 +59,6 @@ public abstract class BasePackageManager(ICommandLocator locator, ILogger logger
     /// </summary>
     protected virtual Task<DateTime> GetLastUpdateTimeAsync(CancellationToken ct) =>
         Task.FromResult(DateTime.MinValue);
-
-    /// <summary>
-    /// Checks if a package is installed using command-line queries to the package manager.
-    /// Each derived class should implement this using package manager specific commands.
-    /// </summary>
-    public abstract Task<bool> IsPackageInstalledAsync(string packageName, CancellationToken ct = default);
-
-    public abstract Task<bool> InstallPackageAsync(string packageName, CancellationToken ct = default);
 
     /// <summary>
     /// Checks that a package name is safe to pass as a command-line argument.

@@ -7,6 +7,7 @@ using Serilog;
 using Brinefen.Agent.DataModels.Interfaces.SystemControl.Contracts;
 using Brinefen.Agent.DataModels.Interfaces.SystemControl;
 using Agent.Common.Extensions;
+using Brinefen.Agent.Logging;
 
 namespace Agent.Common.Services.Managers;
 
@@ -18,7 +19,7 @@ namespace Agent.Common.Services.Managers;
 /// </remarks>
 /// <param name="locator">The command locator for finding package manager executables</param>
 /// <param name="logger">The logger instance</param>
-public abstract class BasePackageManager(ICommandLocator locator, ILogger logger) : IPackageManager
+public abstract partial class BasePackageManager(ICommandLocator locator, ILogger logger) : IPackageManager
 {
     /// <summary>
     /// This matches placeholder vendors, optionally wrapped in punctuation or spaces. Examples are
@@ -52,11 +53,6 @@ public abstract class BasePackageManager(ICommandLocator locator, ILogger logger
     /// <inheritdoc />
     public abstract PackageManagerType ManagerType { get; }
 
-    /// <summary>
-    /// Gets the package manager name for display and command execution.
-    /// </summary>
-    protected string Name => ManagerType.ToString().ToLowerInvariant();
-
     /// <inheritdoc />
     public Task<bool> IsAvailableAsync(CancellationToken ct = default)
         => _locator.ExistsAsync(Name, ct);
@@ -83,20 +79,23 @@ public abstract class BasePackageManager(ICommandLocator locator, ILogger logger
     /// <inheritdoc />
     public async Task<bool> UpdatePackageIndexAsync(bool force, CancellationToken ct = default)
     {
-        // A refresh runs at most once per instance unless force is set. Later calls report success
-        // without running anything.
-        if (_packageListsUpdated && !force)
+        using var _ = LogScope.Push();
+        // A refresh runs at most once per instance, and only while the index is over a day old,
+        // unless force is set. With force set the age check is skipped entirely, so a failing
+        // timestamp lookup cannot block a forced refresh.
+        if (!force && (_packageListsUpdated || !await IsUpdateRequiredAsync(ct)))
         {
+            Logger.Debug("Package index is up to date, skipping update");
             return true;
         }
-            
+
+        Logger.Debug("Updating package index");
         var result = await UpdatePackageIndexInternalAsync(ct);
         if (result)
         {
             _packageListsUpdated = true;
         }
         return result;
-        
     }
 
     /// <inheritdoc />

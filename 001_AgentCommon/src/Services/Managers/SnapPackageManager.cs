@@ -32,7 +32,7 @@ public partial class SnapPackageManager(
         @"^(?<name>\S+)\s{2,}(?<version>\S+)\s{2,}(?<rev>\S+)\s{2,}(?<tracking>\S+(?:\s+\S+)*?)\s{2,}(?<publisher>\S+[^\s]*?)(?:\s{2,}.*)?$",
         RegexOptions.Compiled);
 
-    public override PackageManagerType ManagerType => PackageManagerType.SNAP;
+    public override PackageManagerType ManagerType => PackageManagerType.Snap;
 
     public override async Task<IPackageInfo[]> ListPackagesAsync(CancellationToken ct = default)
     {
@@ -119,7 +119,7 @@ public partial class SnapPackageManager(
     /// <summary>
     /// Hides the tab-separated base parser because snap output is space-aligned.
     /// </summary>
-    private static PackageInfo? ParsePackageLine(string packageLine)
+    private new static PackageInfo? ParsePackageLine(string packageLine)
     {
         if (string.IsNullOrWhiteSpace(packageLine))
             return null;

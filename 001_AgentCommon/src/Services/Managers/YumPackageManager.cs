@@ -33,7 +33,7 @@ public class YumPackageManager : RpmPackageManager
     /// Gets the package manager type for yum.
     /// This overrides the base RpmPackageManager implementation.
     /// </summary>
-    public override PackageManagerType ManagerType => PackageManagerType.YUM;
+    public override PackageManagerType ManagerType => PackageManagerType.Yum;
 
     /// <summary>
     /// Checks if a package is installed using yum commands.

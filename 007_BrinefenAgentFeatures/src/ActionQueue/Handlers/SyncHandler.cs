@@ -34,7 +34,7 @@ public class SyncHandler : IActionHandler
         {
             cancellationToken.ThrowIfCancellationRequested();
             _logger.Information("Handling sync request");
-            await _syncEngine.Value.QueueSync(SyncKind.Default).ConfigureAwait(false);
+            await _syncEngine.Value.QueueSync(SyncKind.Forced).ConfigureAwait(false);
         }
         catch (Exception e)
         {

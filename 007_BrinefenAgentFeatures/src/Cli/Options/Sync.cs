@@ -27,7 +27,7 @@ public class Sync : OptionsBase
         var normalized = SyncType?.Trim().ToLower();
         var kind = normalized switch
         {
-            "force" => (SyncKind?)SyncKind.Force,
+            "force" => (SyncKind?)SyncKind.Forced,
             "large" => (SyncKind?)SyncKind.Large,
             "medium" => (SyncKind?)SyncKind.Medium,
             "small" => (SyncKind?)SyncKind.Small,
@@ -45,7 +45,7 @@ public class Sync : OptionsBase
 
         // Only the enum value is sent, with a five-minute timeout since syncs can outlast the
         // default wait.
-        var response = await pipeClient.SendMessageAndWaitResponse<CliResult>(CliMessageTypes.SyncAsset, kind.Value, timeout: TimeSpan.FromMinutes(5));
+        var response = await pipeClient.SendMessageAndWaitResponse<CliResult>(CliMessageTypes.Sync, kind.Value, timeout: TimeSpan.FromMinutes(5));
         LogResult(Verb, response);
     }
 }

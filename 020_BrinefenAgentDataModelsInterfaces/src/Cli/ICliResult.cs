@@ -1,0 +1,6 @@
+namespace Brinefen.Agent.DataModels.Interfaces.Cli;
+
+public interface ICliResult
+{
+    bool Success { get; }
+}

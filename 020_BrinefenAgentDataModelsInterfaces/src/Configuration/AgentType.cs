@@ -1,0 +1,6 @@
+namespace Brinefen.Agent.DataModels.Interfaces.Configuration;
+
+public enum AgentType
+{
+    Monitoring
+}

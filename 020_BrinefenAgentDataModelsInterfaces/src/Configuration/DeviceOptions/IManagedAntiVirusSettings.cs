@@ -1,0 +1,7 @@
+namespace Brinefen.Agent.DataModels.Interfaces.Configuration.DeviceOptions;
+
+public interface IManagedAntiVirusSettings
+{
+    IScanOptions? ScheduleOptions { get; set; }
+    IScanOptions? ScanOptions { get; set; }
+}

@@ -1,0 +1,7 @@
+namespace Brinefen.Agent.DataModels.Interfaces.Configuration.DeviceOptions;
+
+public interface IMonitorBase
+{
+    IResourceThresholds ResourceThresholds { get; set; }
+    IDetectionResponse Response { get; set; }
+}

@@ -1,0 +1,7 @@
+namespace Brinefen.Agent.DataModels.Interfaces.Configuration.DeviceOptions.Snmp;
+
+public interface ISnmpCachedQuery
+{
+    ulong RequestId { get; }
+    ulong DeviceId { get; }
+}

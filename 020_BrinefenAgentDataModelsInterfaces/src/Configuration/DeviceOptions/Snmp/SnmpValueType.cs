@@ -1,0 +1,7 @@
+namespace Brinefen.Agent.DataModels.Interfaces.Configuration.DeviceOptions.Snmp;
+
+public enum SnmpValueType
+{
+    String,
+    Number
+}

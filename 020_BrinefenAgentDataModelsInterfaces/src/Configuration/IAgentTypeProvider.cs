@@ -1,0 +1,6 @@
+namespace Brinefen.Agent.DataModels.Interfaces.Configuration;
+
+public interface IAgentTypeProvider
+{
+    AgentType Type { get; }
+}

@@ -1,0 +1,6 @@
+namespace Brinefen.Agent.DataModels.Interfaces.Configuration;
+
+public interface ISettingsPathEnvironment
+{
+    string SettingsPath { get; }
+}

@@ -1,0 +1,5 @@
+namespace Brinefen.Agent.DataModels.Interfaces.Configuration;
+
+public interface IStateConfigService : IStateConfig
+{
+}

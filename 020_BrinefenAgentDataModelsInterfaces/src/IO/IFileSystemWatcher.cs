@@ -1,0 +1,7 @@
+namespace Brinefen.Agent.DataModels.Interfaces.IO;
+
+public interface IFileSystemWatcher : IDisposable
+{
+    event EventHandler<FileSystemEventArgs>? Changed;
+    event EventHandler<ErrorEventArgs>? Error;
+}

@@ -1,0 +1,6 @@
+namespace Brinefen.Agent.DataModels.Interfaces.LogDumper;
+
+public interface ILogDumperConfigService : ILogDumperConfig
+{
+    void Save();
+}

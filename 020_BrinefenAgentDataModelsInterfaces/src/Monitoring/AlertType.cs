@@ -1,0 +1,8 @@
+namespace Brinefen.Agent.DataModels.Interfaces.Monitoring;
+
+public enum AlertType
+{
+    Brinefen,
+    CweRmm,
+    Device
+}

@@ -1,0 +1,8 @@
+namespace Brinefen.Agent.DataModels.Interfaces.Processes;
+
+public enum ProcessOutputEntryKind
+{
+    Output,
+    Error,
+    Exception
+}

@@ -1,0 +1,7 @@
+namespace Brinefen.Agent.DataModels.Interfaces.Scripting;
+
+public enum RunAsOption
+{
+    System,
+    User
+}

@@ -1,0 +1,6 @@
+namespace Brinefen.Agent.DataModels.Interfaces.ServiceAbstractions;
+
+public interface IConsumeContext<T> : IConsumeContext where T : class
+{
+    T Message { get; }
+}

@@ -1,0 +1,6 @@
+namespace Brinefen.Agent.DataModels.Interfaces.UiManager;
+
+public interface IConnectionIssueOccured
+{
+    ConnectionIssueOccuredResult Result { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Brinefen.Agent.DataModels.Interfaces.UiManager;
+
+public interface IUiProcessRegistration
+{
+    string Username { get; set; }
+}
