@@ -140,7 +140,8 @@ public class PhoenixChannel : IPhoenixChannel
     private readonly Random _random = new Random();
 
     private readonly Uri _uri;
-    private readonly IPhoenixWebSocket _socket;
+    private readonly IPhoenixWebSocketFactory _webSocketFactory;
+    private IPhoenixWebSocket? _socket;
     private readonly Configurator _configurator;
     private bool _onDisconnectedRaised;
     private volatile bool _disposed;
@@ -183,7 +184,7 @@ public class PhoenixChannel : IPhoenixChannel
         _configurator.Handlers[Phoenix.Reply] = [OnPhoenixReplyAsync];
 
         _uri = MakeEndpointUri();
-        _socket = (webSocketFactory ?? new DefaultPhoenixWebSocketFactory()).Create();
+        _webSocketFactory = webSocketFactory ?? new DefaultPhoenixWebSocketFactory();
     }
 
     /// <summary>
@@ -298,6 +299,9 @@ public class PhoenixChannel : IPhoenixChannel
         if (_disposed) return null;
 
         _logger.Debug("Connecting...");
+        // A client web socket connects only once, so every attempt gets a fresh one.
+        _socket?.Dispose();
+        _socket = _webSocketFactory.Create();
         await _socket.ConnectAsync(_uri, ct).ConfigureAwait(false);
         _isConnected = true;
         _logger.Information("Connected");

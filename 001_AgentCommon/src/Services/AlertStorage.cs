@@ -90,7 +90,7 @@ public class AlertStorage : IAlertStorage, ICanInitAsync, IAsyncDisposable
         try
         {
             var content = JsonSerializer.Serialize(_raisedByKey);
-            _fileSystem.WriteAllText(_alertsStoragePath, content);
+            _fileSystem.WriteAllText(_alertsStoragePath, content, overwrite: true);
             _logger.Debug("Alert storage saved. Keys: [{Keys}]", string.Join(", ", _raisedByKey.Keys));
         }
         catch (Exception e)

@@ -102,7 +102,7 @@ namespace Agent.Common.Services
                 existing.LastUpdated = DateTime.UtcNow;
 
                 var json = JsonSerializer.Serialize(existing, new JsonSerializerOptions { WriteIndented = true });
-                _fileSystemTools.WriteAllText(ConfigFile, json);
+                _fileSystemTools.WriteAllText(ConfigFile, json, overwrite: true);
                 _logger.Information("Computer UUID `{uuid}` saved to {path}", _uuid, ConfigFile);
             }
             catch (Exception ex)

@@ -120,8 +120,8 @@ namespace Brinefen.Agent.Features.Monitoring
                         return;
                     }
 
-                    // Only Brinefen alerts return an id; CweRmm succeeds with null and keeps its
-                    // existing Id.
+                    // Only Brinefen alerts return an id; CweRmm and Device succeed with null and keep
+                    // their existing Id.
                     if (raiseResult.Value.HasValue)
                     {
                         alert.Id = raiseResult.Value.Value;
@@ -158,6 +158,7 @@ namespace Brinefen.Agent.Features.Monitoring
                         : Result.Failure<int?>(brinefenResult.Error);
                 
                 case AlertType.CweRmm:
+                case AlertType.Device:
                     cancellationToken.ThrowIfCancellationRequested();
                     await _tenantApi.SendRmmAlert(
                         alertEvent.Name,
@@ -182,7 +183,7 @@ namespace Brinefen.Agent.Features.Monitoring
                     // Brinefen alerts ignore the closeTicket parameter
                     await _tenantApi.RemoveAlert(alertEvent, cancellationToken).ConfigureAwait(false),
                 
-                AlertType.CweRmm =>
+                AlertType.CweRmm or AlertType.Device =>
                     await _tenantApi.CloseRmmAlert(
                         alertEvent.Name, 
                         closeTicket: false, 

@@ -30,9 +30,9 @@ public class DebianDependencyManager(
 
     public override async Task InstallAgentDependenciesAsync(CancellationToken cancellationToken = default)
     {
-        // A non-numeric version such as "22.04" fails to parse and falls back to libfuse2, so only
-        // whole-number versions of 24 or above select libfuse2t64.
-        if (int.TryParse(OsVersion, out var major) && major >= 24)
+        // The major version is the part before the first dot, so "24.04" selects libfuse2t64 and
+        // "22.04" or an unparseable version falls back to libfuse2.
+        if (int.TryParse(OsVersion?.Split('.')[0], out var major) && major >= 24)
             // Version 24 and later ships libfuse2t64 instead of libfuse2.
             await InstallPrerequisitesAsync(cancellationToken, "util-linux", "dmidecode", "libfuse2t64");
         else

@@ -168,10 +168,11 @@ public class FlatpakPackageManager : BasePackageManager
             return false;
         }
 
-        // grep -q with ^ and $ requires the whole application ID to match, so a longer ID with the
-        // same prefix does not count. The exit code is the only signal.
-        var result = await PosixProcessService.ExecuteCommandAsync(Name, $"list --app --columns=application | grep -q '^{packageName}$'", timeoutSeconds: 60, ct: ct);
-        return result.IsSuccessful();
+        // A whole output line must equal the application ID, so a longer ID with the same prefix
+        // does not count.
+        var result = await PosixProcessService.ExecuteCommandAsync(Name, "list --app --columns=application", timeoutSeconds: 60, ct: ct);
+        return result.IsSuccessful() && result.Output.Entries.Any(e => e.Kind == ProcessOutputEntryKind.Output
+            && string.Equals(e.Text.Trim(), packageName, StringComparison.Ordinal));
     }
 
     /// <inheritdoc />

@@ -19,7 +19,7 @@ public class DisplayMessage : IMessageHandler
         _uiManagerService = uiManagerService;
     }
 
-    public string HandlerName => nameof(DisplayMessage);
+    public string HandlerName => nameof(CliMessageTypes.DisplayAlert);
 
     public async Task HandleAsync(IMessageBase<CliMessageTypes> messageBase, INamedPipeServer<CliMessageTypes> pipeServer)
     {

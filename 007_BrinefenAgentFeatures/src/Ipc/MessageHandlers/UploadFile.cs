@@ -31,9 +31,12 @@ public class UploadFile : IMessageHandler
         // The file goes to the pusher first; the backend call then only registers the returned URL
         // and filename, so it must come after the upload.
         var filePusherResponse = await _filePusher.Upload(message.FilePath);
+        if (filePusherResponse == null)
+        {
+            await pipeServer.SendMessageSafe(CliMessageTypes.UploadFile, new CliResult(false), messageBase.MessageId);
+            return;
+        }
         var response = await _backendApi.UploadFile(filePusherResponse.Url, filePusherResponse.Filename);
-        // Only the backend call's outcome is reported; the pusher response is used without a
-        // success check.
         var responseMessage = new CliResult(response.IsSuccess);
         await pipeServer.SendMessageSafe(CliMessageTypes.UploadFile, responseMessage,
             messageBase.MessageId);
