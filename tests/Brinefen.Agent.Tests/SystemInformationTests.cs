@@ -66,6 +66,7 @@ public class SystemInformationTests
         Assert.Equal(["5.2.15-2+b8", "9.1-1", "2.36-9+deb12u14"], packages.Select(p => p.Version));
         Assert.Equal(["bash (5.2.15-2)", null, "glibc"], packages.Select(p => p.Vendor));
         Assert.Equal(File.GetLastWriteTimeUtc("/var/lib/dpkg/info/bash.list").ToString("yyyy-MM-dd"), packages[0].InstallationDate);
+        Assert.Equal(File.GetLastWriteTimeUtc(Directory.GetFiles("/var/lib/dpkg/info", "libc6:*.list")[0]).ToString("yyyy-MM-dd"), packages[2].InstallationDate);
     }
 
     [Fact]

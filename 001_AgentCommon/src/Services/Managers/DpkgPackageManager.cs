@@ -160,12 +160,15 @@ public abstract class DpkgPackageManager(IPosixProcessService posixProcessServic
     {
         return await Cache.GetOrAddInstallDateAsync(package, () =>
         {
-            // dpkg keeps one .list file per installed package. Its last write time stands in for
-            // the install date, so a reinstall or upgrade moves it forward.
+            // dpkg keeps one .list file per installed package, "name:arch.list" for multi-arch
+            // ones. Its last write time stands in for the install date, so a reinstall or upgrade
+            // moves it forward.
             var listFile = string.Format(ListFileFormat, package);
             if (!File.Exists(listFile))
             {
-                return null;
+                listFile = Directory.GetFiles(Path.GetDirectoryName(listFile)!, $"{package}:*.list").FirstOrDefault();
+                if (listFile == null)
+                    return null;
             }
 
             var lastWrite = File.GetLastWriteTimeUtc(listFile);
