@@ -21,13 +21,17 @@ public sealed class TestAgent : IDisposable
     public IContainer Container { get; }
     public string PipeName { get; } = "test-" + Guid.NewGuid().ToString("N");
 
-    public TestAgent(string? deviceUuid = DeviceUuid)
+    private readonly bool _ownsRoot;
+
+    /// <param name="root">An existing agent's folder, to start again over its settings (left for its owner to delete).</param>
+    public TestAgent(string? deviceUuid = DeviceUuid, string? root = null, string freebirdUrl = "ws://127.0.0.1:1")
     {
-        Environment = new TestEnvironment(Directory.CreateTempSubdirectory("brinefen-test-").FullName);
+        _ownsRoot = root == null;
+        Environment = new TestEnvironment(root ?? Directory.CreateTempSubdirectory("brinefen-test-").FullName);
         Directory.CreateDirectory(Environment.SettingsPath);
         Directory.CreateDirectory("/tmp/brinefen");
         File.WriteAllText(Path.Combine(Environment.SettingsPath, "endpoints.json"),
-            $$"""{"ApiUrl":"{{ApiUrl}}","AuthUrl":"https://admin.agent.test","FreebirdUrl":"ws://127.0.0.1:1","FilePusherUrl":"https://files.agent.test/upload/{apiKey}","LogDumperUrl":"https://logs.agent.test/log_dump"}""");
+            $$"""{"ApiUrl":"{{ApiUrl}}","AuthUrl":"https://admin.agent.test","FreebirdUrl":"{{freebirdUrl}}","FilePusherUrl":"https://files.agent.test/upload/{apiKey}","LogDumperUrl":"https://logs.agent.test/log_dump"}""");
         File.WriteAllText(Path.Combine(Environment.SettingsPath, "instance_summary.json"), """{"shop":{"rs_subdomain":"shop1"}}""");
         if (deviceUuid != null)
             File.WriteAllText(Path.Combine(Environment.SettingsPath, "device.json"), $$"""{"DeviceUuid":"{{deviceUuid}}"}""");
@@ -41,7 +45,8 @@ public sealed class TestAgent : IDisposable
     {
         Container.Dispose();
         Http.Dispose();
-        Directory.Delete(Environment.Root, true);
+        if (_ownsRoot)
+            Directory.Delete(Environment.Root, true);
     }
 }
 
