@@ -87,13 +87,13 @@ public static class Program
             ? (int)(parsed.Errors.Any(e => e is HelpVerbRequestedError or VersionRequestedError) ? ExitCode.Success : ExitCode.NoOptions)
             : (int)await (parsed.Value switch
             {
-                InstallOptions install => InstallAsync(install, BuildContainer(Environment(install))),
-                ServiceOptions service => RunServiceAsync(Environment(service)),
+                InstallOptions install => InstallAsync(install, BuildContainer(EnvironmentOf(install))),
+                ServiceOptions service => RunServiceAsync(EnvironmentOf(service)),
                 _ => RunCliAsync((ICliOption)parsed.Value, CliPipeName)
             });
     }
 
-    private static IEnvironment Environment(ServiceOptions options) => options.Dev ? new EnvironmentDev() : new EnvironmentLinux();
+    private static IEnvironment EnvironmentOf(ServiceOptions options) => options.Dev ? new EnvironmentDev() : new EnvironmentLinux();
 
     /// <summary>
     /// Sends the verb over the cli pipe to the running service.
@@ -212,7 +212,7 @@ public static class Program
         {
             var os = container.Resolve<IOsDetectionService>().GetOsInfo();
             await container.Resolve<IDependencyManagerResolver>().Resolve(os.Type).InstallAgentDependenciesAsync();
-            var runtime = await container.Resolve<IDotNetRuntimeEnsurer>().EnsureDotNetRuntimeInstalledAsync(os.Type, System.Environment.Version.Major);
+            var runtime = await container.Resolve<IDotNetRuntimeEnsurer>().EnsureDotNetRuntimeInstalledAsync(os.Type, Environment.Version.Major);
             if (runtime.IsFailure)
                 return ExitCode.InstallationFailed;
         }
