@@ -1,6 +1,13 @@
+using Agent.Common.Extensions;
 using Agent.Common.Models;
+using Agent.Common.Services.DependencyManagers;
+using Autofac;
+using Brinefen.Agent.DataModels.Interfaces.Processes;
+using Brinefen.Agent.DataModels.Interfaces.SystemInformation;
+using Brinefen.Agent.DataModels.Interfaces.SystemInformation.Contracts;
 using BrinefenAgent;
 using Flurl.Http.Testing;
+using Serilog;
 using Xunit;
 
 namespace Brinefen.Agent.Tests;
@@ -35,5 +42,29 @@ public class InstallTests
 
         Assert.Equal(expected, code);
         agent.Http.ShouldNotHaveMadeACall();
+    }
+
+    [Theory]
+    [InlineData("24.04", "libfuse2t64")]
+    [InlineData("22.04", "libfuse2")]
+    public async Task UbuntuDependenciesTakeTheFuseLibraryOfTheMajorVersion(string version, string fuse)
+    {
+        var processes = new SystemInformationTests.CannedProcessService("none");
+        var builder = new ContainerBuilder();
+        builder.RegisterPackageManagers();
+        builder.RegisterDependencyManagers();
+        builder.RegisterInstance(Log.Logger).As<ILogger>();
+        builder.RegisterInstance(processes).As<IPosixProcessService>();
+        builder.RegisterInstance(new FixedOs(version)).As<IOsDetectionService>();
+        await using var container = builder.Build();
+
+        await container.Resolve<IDependencyManagerResolver>().Resolve(OsType.Ubuntu).InstallAgentDependenciesAsync();
+
+        Assert.Contains(processes.Calls, call => call.StartsWith("apt install") && call.EndsWith(" " + fuse));
+    }
+
+    private sealed class FixedOs(string version) : IOsDetectionService
+    {
+        public IOsInfo GetOsInfo() => new OsInfo { Type = OsType.Ubuntu, Version = version };
     }
 }

@@ -107,18 +107,34 @@ public class SystemInformationTests
         Assert.Equal(("org.mozilla.firefox", "122.0.1", "flathub"), (firefox.Name, firefox.Version, firefox.Vendor));
     }
 
+    [Fact]
+    public async Task FlatpakCountsAnAppInstalledOnlyWhenAWholeLineIsItsId()
+    {
+        var flatpak = new FlatpakPackageManager(new CannedProcessService("flatpak", "org.mozilla.firefox", "org.gnome.Maps"),
+            Locator, Log.Logger, NewCache());
+
+        Assert.True(await flatpak.IsPackageInstalledAsync("org.gnome.Maps"));
+        Assert.False(await flatpak.IsPackageInstalledAsync("org.mozilla"));
+    }
+
     private static readonly ICommandLocator Locator = new WhichCommandLocator(new ProcessService());
 
     private static PackageInfoCache NewCache() => new(new MemoryCache(Options.Create(new MemoryCacheOptions { SizeLimit = 10000 })));
 
-    /// <summary>Answers the given command with its lines as a run that exited 0; any other command fails to run.</summary>
-    private sealed class CannedProcessService(string command, params string[] lines) : ProcessServiceBase, IPosixProcessService
+    /// <summary>
+    /// Records every command line; answers the given command (and `which`) with its lines as a run
+    /// that exited 0; any other command fails to run.
+    /// </summary>
+    internal sealed class CannedProcessService(string command, params string[] lines) : ProcessServiceBase, IPosixProcessService
     {
+        public List<string> Calls { get; } = [];
+
         public IProcessResult ExecuteCommand(string cmd, string arguments, int timeoutSeconds = 10)
         {
+            Calls.Add($"{cmd} {arguments}");
             var output = new ProcessOutputBuilder();
             foreach (var line in lines) output.AddOutput(line);
-            return cmd == command ? ProcessResult.CreateCompleted(0, output) : ProcessResult.CreateFailed($"unexpected {cmd}");
+            return cmd == command || cmd == "which" ? ProcessResult.CreateCompleted(0, output) : ProcessResult.CreateFailed($"unexpected {cmd}");
         }
 
         public IProcessResult ExecuteCommand(string cmd, string arguments, Dictionary<string, string> env, int timeoutSeconds = 10) => ExecuteCommand(cmd, arguments);
