@@ -119,7 +119,7 @@ public class ServiceEngineTests
     }
 
     [Fact]
-    public async Task RealtimeChannelJoinsTheDeviceTopicAndSyncEventRunsTheActionQueue()
+    public async Task RealtimeChannelRetriesJoinsTheDeviceTopicAndSyncEventRunsTheActionQueue()
     {
         var port = FreePort();
         using var listener = new HttpListener();
@@ -130,7 +130,11 @@ public class ServiceEngineTests
         await StartSyncEngineAsync(agent);
         await agent.Resolve<RealtimeChannel>().InitAsync();
 
-        var context = await listener.GetContextAsync().WaitAsync(TimeSpan.FromSeconds(30));
+        // The first attempt is refused; the channel's next attempt (after 1-3 s) needs a fresh socket.
+        var refused = await listener.GetContextAsync().WaitAsync(TimeSpan.FromSeconds(30));
+        refused.Response.StatusCode = 503;
+        refused.Response.Close();
+        var context = await listener.GetContextAsync().WaitAsync(TimeSpan.FromSeconds(8));
         Assert.Equal("/websocket", context.Request.Url!.AbsolutePath);
         Assert.Equal(TestAgent.DeviceUuid, context.Request.QueryString["token"]);
         using var socket = (await context.AcceptWebSocketAsync(null)).WebSocket;
