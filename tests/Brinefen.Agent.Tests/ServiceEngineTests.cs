@@ -26,9 +26,10 @@ public class ServiceEngineTests
     private const string NoMoreActions = """{"id":0}""";
 
     [Fact]
-    public async Task QueuedSmallSyncFetchesDeviceOptionsThenChecksActive()
+    public async Task QueuedSmallSyncFetchesDeviceOptionsThenStillChecksActiveWhenTheyFail()
     {
         using var agent = new TestAgent();
+        agent.Http.ForCallsTo("*/sync_device*").RespondWith(status: 500);
         var engine = await StartSyncEngineAsync(agent);
         await engine.QueueSync(SyncKind.Small);
         await WaitUntilAsync(() => Called(agent, "check_active"));
