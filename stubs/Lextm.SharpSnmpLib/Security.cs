@@ -18,127 +18,73 @@ public interface IPrivacyProvider
 {
 }
 
-/// <summary>No authentication (noAuthNoPriv).</summary>
-public sealed class DefaultAuthenticationProvider : IAuthenticationProvider, IUsmAuthProvider
+/// <summary>An authentication protocol with its localizable key, or none (Usm null).</summary>
+public abstract class AuthenticationProviderBase : IAuthenticationProvider, IUsmAuthProvider
 {
-    private DefaultAuthenticationProvider()
+    private readonly UsmAuth? _usm;
+
+    private protected AuthenticationProviderBase(UsmAuth? usm) => _usm = usm;
+
+    UsmAuth? IUsmAuthProvider.Usm => _usm;
+}
+
+/// <summary>No authentication (noAuthNoPriv).</summary>
+public sealed class DefaultAuthenticationProvider : AuthenticationProviderBase
+{
+    private DefaultAuthenticationProvider() : base(null)
     {
     }
 
     public static DefaultAuthenticationProvider Instance { get; } = new();
-
-    UsmAuth? IUsmAuthProvider.Usm => null;
 }
 
 /// <summary>HMAC-MD5-96 (RFC 3414).</summary>
-public sealed class MD5AuthenticationProvider : IAuthenticationProvider, IUsmAuthProvider
-{
-    private readonly UsmAuth _usm;
-
-    public MD5AuthenticationProvider(OctetString phrase) => _usm = new UsmAuth(HashAlgorithmName.MD5, 12, phrase);
-
-    UsmAuth? IUsmAuthProvider.Usm => _usm;
-}
+public sealed class MD5AuthenticationProvider(OctetString phrase)
+    : AuthenticationProviderBase(new UsmAuth(HashAlgorithmName.MD5, 12, phrase));
 
 /// <summary>HMAC-SHA-96 (RFC 3414).</summary>
-public sealed class SHA1AuthenticationProvider : IAuthenticationProvider, IUsmAuthProvider
-{
-    private readonly UsmAuth _usm;
-
-    public SHA1AuthenticationProvider(OctetString phrase) => _usm = new UsmAuth(HashAlgorithmName.SHA1, 12, phrase);
-
-    UsmAuth? IUsmAuthProvider.Usm => _usm;
-}
+public sealed class SHA1AuthenticationProvider(OctetString phrase)
+    : AuthenticationProviderBase(new UsmAuth(HashAlgorithmName.SHA1, 12, phrase));
 
 /// <summary>HMAC-SHA-256-192 (RFC 7860, usmHMAC192SHA256AuthProtocol).</summary>
-public sealed class SHA256AuthenticationProvider : IAuthenticationProvider, IUsmAuthProvider
+public sealed class SHA256AuthenticationProvider(OctetString phrase)
+    : AuthenticationProviderBase(new UsmAuth(HashAlgorithmName.SHA256, 24, phrase));
+
+/// <summary>A privacy protocol bound to its authentication provider, or none (Usm null).</summary>
+public abstract class PrivacyProviderBase : IPrivacyProvider, IUsmPrivProvider
 {
-    private readonly UsmAuth _usm;
+    private readonly IAuthenticationProvider _auth;
+    private readonly UsmPriv? _usm;
 
-    public SHA256AuthenticationProvider(OctetString phrase) => _usm = new UsmAuth(HashAlgorithmName.SHA256, 24, phrase);
+    private protected PrivacyProviderBase(IAuthenticationProvider auth, UsmCipher cipher, int keyLength, OctetString? phrase)
+    {
+        _auth = auth ?? throw new ArgumentNullException(nameof(auth));
+        _usm = phrase is null ? null : new UsmPriv(cipher, keyLength, phrase, auth);
+    }
 
-    UsmAuth? IUsmAuthProvider.Usm => _usm;
+    IAuthenticationProvider IUsmPrivProvider.Auth => _auth;
+
+    UsmPriv? IUsmPrivProvider.Usm => _usm;
 }
 
 /// <summary>No privacy (noAuthNoPriv or authNoPriv, depending on the authentication provider).</summary>
-public sealed class DefaultPrivacyProvider : IPrivacyProvider, IUsmPrivProvider
-{
-    private readonly IAuthenticationProvider _auth;
-
-    public DefaultPrivacyProvider(IAuthenticationProvider auth) => _auth = auth ?? throw new ArgumentNullException(nameof(auth));
-
-    IAuthenticationProvider IUsmPrivProvider.Auth => _auth;
-
-    UsmPriv? IUsmPrivProvider.Usm => null;
-}
+public sealed class DefaultPrivacyProvider(IAuthenticationProvider auth) : PrivacyProviderBase(auth, default, 0, null);
 
 /// <summary>CBC-DES (RFC 3414 8.1).</summary>
-public sealed class DESPrivacyProvider : IPrivacyProvider, IUsmPrivProvider
-{
-    private readonly IAuthenticationProvider _auth;
-    private readonly UsmPriv _usm;
-
-    public DESPrivacyProvider(OctetString phrase, IAuthenticationProvider auth)
-    {
-        _auth = auth ?? throw new ArgumentNullException(nameof(auth));
-        _usm = new UsmPriv(UsmCipher.Des, 16, phrase, auth);
-    }
-
-    IAuthenticationProvider IUsmPrivProvider.Auth => _auth;
-
-    UsmPriv? IUsmPrivProvider.Usm => _usm;
-}
+public sealed class DESPrivacyProvider(OctetString phrase, IAuthenticationProvider auth)
+    : PrivacyProviderBase(auth, UsmCipher.Des, 16, phrase);
 
 /// <summary>CFB128-AES-128 (RFC 3826).</summary>
-public sealed class AESPrivacyProvider : IPrivacyProvider, IUsmPrivProvider
-{
-    private readonly IAuthenticationProvider _auth;
-    private readonly UsmPriv _usm;
-
-    public AESPrivacyProvider(OctetString phrase, IAuthenticationProvider auth)
-    {
-        _auth = auth ?? throw new ArgumentNullException(nameof(auth));
-        _usm = new UsmPriv(UsmCipher.Aes, 16, phrase, auth);
-    }
-
-    IAuthenticationProvider IUsmPrivProvider.Auth => _auth;
-
-    UsmPriv? IUsmPrivProvider.Usm => _usm;
-}
+public sealed class AESPrivacyProvider(OctetString phrase, IAuthenticationProvider auth)
+    : PrivacyProviderBase(auth, UsmCipher.Aes, 16, phrase);
 
 /// <summary>CFB128-AES-192 (RFC 3826 extended to 192-bit keys; net-snmp's "AES192").</summary>
-public sealed class AES192PrivacyProvider : IPrivacyProvider, IUsmPrivProvider
-{
-    private readonly IAuthenticationProvider _auth;
-    private readonly UsmPriv _usm;
-
-    public AES192PrivacyProvider(OctetString phrase, IAuthenticationProvider auth)
-    {
-        _auth = auth ?? throw new ArgumentNullException(nameof(auth));
-        _usm = new UsmPriv(UsmCipher.Aes, 24, phrase, auth);
-    }
-
-    IAuthenticationProvider IUsmPrivProvider.Auth => _auth;
-
-    UsmPriv? IUsmPrivProvider.Usm => _usm;
-}
+public sealed class AES192PrivacyProvider(OctetString phrase, IAuthenticationProvider auth)
+    : PrivacyProviderBase(auth, UsmCipher.Aes, 24, phrase);
 
 /// <summary>CFB128-AES-256 (RFC 3826 extended to 256-bit keys; net-snmp's "AES256").</summary>
-public sealed class AES256PrivacyProvider : IPrivacyProvider, IUsmPrivProvider
-{
-    private readonly IAuthenticationProvider _auth;
-    private readonly UsmPriv _usm;
-
-    public AES256PrivacyProvider(OctetString phrase, IAuthenticationProvider auth)
-    {
-        _auth = auth ?? throw new ArgumentNullException(nameof(auth));
-        _usm = new UsmPriv(UsmCipher.Aes, 32, phrase, auth);
-    }
-
-    IAuthenticationProvider IUsmPrivProvider.Auth => _auth;
-
-    UsmPriv? IUsmPrivProvider.Usm => _usm;
-}
+public sealed class AES256PrivacyProvider(OctetString phrase, IAuthenticationProvider auth)
+    : PrivacyProviderBase(auth, UsmCipher.Aes, 32, phrase);
 
 internal interface IUsmAuthProvider
 {
