@@ -136,40 +136,34 @@ public sealed class Integer32 : ISnmpData
     public override string ToString() => _value.ToString(CultureInfo.InvariantCulture);
 }
 
-/// <summary>Counter32 ([APPLICATION 1]).</summary>
-public sealed class Counter32 : ISnmpData
+/// <summary>The unsigned 32-bit application types below.</summary>
+public abstract class Unsigned32Data : ISnmpData
 {
     private readonly uint _value;
 
-    internal Counter32(uint value) => _value = value;
+    private protected Unsigned32Data(uint value) => _value = value;
 
     public uint ToUInt32() => _value;
 
     public override string ToString() => _value.ToString(CultureInfo.InvariantCulture);
+}
+
+/// <summary>Counter32 ([APPLICATION 1]).</summary>
+public sealed class Counter32 : Unsigned32Data
+{
+    internal Counter32(uint value) : base(value) { }
 }
 
 /// <summary>Gauge32 / Unsigned32 ([APPLICATION 2]).</summary>
-public sealed class Gauge32 : ISnmpData
+public sealed class Gauge32 : Unsigned32Data
 {
-    private readonly uint _value;
-
-    internal Gauge32(uint value) => _value = value;
-
-    public uint ToUInt32() => _value;
-
-    public override string ToString() => _value.ToString(CultureInfo.InvariantCulture);
+    internal Gauge32(uint value) : base(value) { }
 }
 
 /// <summary>TimeTicks ([APPLICATION 3]), hundredths of a second.</summary>
-public sealed class TimeTicks : ISnmpData
+public sealed class TimeTicks : Unsigned32Data
 {
-    private readonly uint _value;
-
-    internal TimeTicks(uint value) => _value = value;
-
-    public uint ToUInt32() => _value;
-
-    public override string ToString() => _value.ToString(CultureInfo.InvariantCulture);
+    internal TimeTicks(uint value) : base(value) { }
 }
 
 /// <summary>Counter64 ([APPLICATION 6]).</summary>
