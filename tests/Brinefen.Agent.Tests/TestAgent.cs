@@ -1,5 +1,4 @@
 using Autofac;
-using Brinefen.Agent.Configuration.Interfaces;
 using Brinefen.Agent.DataModels.Interfaces.Configuration;
 using BrinefenAgent;
 using Flurl.Http.Testing;
@@ -23,7 +22,6 @@ public sealed class TestAgent : IDisposable
     public string PipeName { get; } = "test-" + Guid.NewGuid().ToString("N");
 
     private readonly bool _ownsRoot;
-    private readonly List<IConfigService> _configServices;
 
     /// <param name="root">An existing agent's folder, to start again over its settings (left for its owner to delete).</param>
     public TestAgent(string? deviceUuid = DeviceUuid, string? root = null, string freebirdUrl = "ws://127.0.0.1:1")
@@ -39,16 +37,12 @@ public sealed class TestAgent : IDisposable
             File.WriteAllText(Path.Combine(Environment.SettingsPath, "device.json"), $$"""{"DeviceUuid":"{{deviceUuid}}"}""");
         Container = Program.BuildContainer(Environment, PipeName);
         Program.InitializeConfiguration(Container);
-        _configServices = Resolve<IEnumerable<IConfigService>>().ToList();
     }
 
     public T Resolve<T>() where T : notnull => Container.Resolve<T>();
 
     public void Dispose()
     {
-        // Their Dispose releases the file watchers (inotify instances); the container can't call it.
-        foreach (var configService in _configServices)
-            ((dynamic)configService).Dispose();
         Container.Dispose();
         Http.Dispose();
         if (_ownsRoot)

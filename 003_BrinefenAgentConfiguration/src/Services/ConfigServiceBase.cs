@@ -16,7 +16,7 @@ namespace Brinefen.Agent.Configuration.Services ;
 /// Base for a service that keeps one JSON settings file of type T in memory, creating it with
 /// defaults when missing and reloading it when it changes on disk.
 /// </summary>
-public abstract class ConfigServiceBase<T> : IEditableConfigService where T : new()
+public abstract class ConfigServiceBase<T> : IEditableConfigService, IDisposable where T : new()
 {
     /// <summary>
     /// Bursts of change events closer together than this collapse into a single reload.
