@@ -239,9 +239,15 @@ public static class Program
             return ExitCode.RegistrationFailed;
 
         var environment = container.Resolve<IEnvironment>();
-        container.Resolve<IFileSystemTools>().WriteAllText(Path.Combine(environment.SettingsPath, "device.json"),
+        var fileSystem = container.Resolve<IFileSystemTools>();
+        fileSystem.WriteAllText(Path.Combine(environment.SettingsPath, "device.json"),
             JsonSerializer.Serialize(new DeviceConfig { DeviceUuid = created.Value.DeviceUuid }), overwrite: true);
         deviceConfig.Reload();
+
+        // The shipped uninstall script names the production root folder; it is placed with this environment's.
+        fileSystem.WriteAllText(environment.UninstallScriptPath, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "uninstall.sh"))
+            .Replace(new EnvironmentLinux().BrinefenMspRootPath, environment.BrinefenMspRootPath), overwrite: true);
+        File.SetUnixFileMode(environment.UninstallScriptPath, File.GetUnixFileMode(environment.UninstallScriptPath) | UnixFileMode.UserExecute);
         return ExitCode.Success;
     }
 }

@@ -22,6 +22,7 @@ public static class Api
             {
                 device["uuid"] = uuid;
                 device["active"] = store.Status(uuid).Active;
+                device["computer_uuid"] = store.ComputerUuid(uuid);
             }
             return Results.Text(options?.ToJsonString() ?? "{}", "application/json");
         });

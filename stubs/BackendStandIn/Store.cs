@@ -50,7 +50,7 @@ public class Store
             _devices[uuid] = new JsonObject
             {
                 ["id"] = id, ["uuid"] = uuid, ["active"] = true, ["uninstalled"] = false, ["created_at"] = Now(),
-                ["computer_uuid"] = request?["device"]?["computer_uuid"]?.DeepClone(),
+                ["computer_uuid"] = (string?)request?["device"]?["computer_uuid"] ?? Guid.NewGuid().ToString(),
                 ["customer_name"] = request?["customer_name"]?.DeepClone(),
                 ["policy_id"] = request?["device"]?["policy_id"]?.DeepClone(),
             };
@@ -74,6 +74,11 @@ public class Store
             var d = Device(uuid);
             return (d["active"]!.GetValue<bool>(), d["uninstalled"]!.GetValue<bool>());
         }
+    }
+
+    public string? ComputerUuid(string uuid)
+    {
+        lock (_lock) return (string?)Device(uuid)["computer_uuid"];
     }
 
     public void SetStatus(string uuid, bool? active, bool? uninstalled)

@@ -29,6 +29,8 @@ public class InstallTests
         agent.Http.ShouldHaveCalled(TestAgent.ApiUrl + "/device_api/device").WithVerb(HttpMethod.Post)
             .WithRequestBody("*\"policy_id\":9*");
         Assert.Contains("new-device", File.ReadAllText(Path.Combine(agent.Environment.SettingsPath, "device.json")));
+        Assert.Contains($"ROOT=\"{agent.Environment.Root}\"", File.ReadAllText(agent.Environment.UninstallScriptPath));
+        Assert.True(File.GetUnixFileMode(agent.Environment.UninstallScriptPath).HasFlag(UnixFileMode.UserExecute));
     }
 
     [Theory]

@@ -57,9 +57,13 @@ public class ServiceEngineTests
     }
 
     [Fact]
-    public async Task ForceSyncActionQueuesAForcedFullSync()
+    public async Task ForceSyncActionQueuesAForcedFullSyncThatStoresThePolicy()
     {
         using var agent = new TestAgent();
+        agent.Http.ForCallsTo("*/sync_device*").RespondWith("""
+            {"shop":{"rs_subdomain":"shop1"},"device":{"active":true},"system_checks":[{"id":1,"remote_host":"gw.test"}],
+             "remote_applications":[{"title":"portal","application":"https://portal.test/"}]}
+            """);
         var engine = await StartSyncEngineAsync(agent);
         await RunQueueAsync(agent, """{"id":6,"name":"ForceSync","parameters":{}}""");
         await WaitUntilAsync(() => Called(agent, "agent_public_key"));
@@ -67,6 +71,9 @@ public class ServiceEngineTests
 
         agent.Http.ShouldHaveCalled(Api + "metric").WithRequestBody("*Jalmetec_Client_Version*").Times(1);
         agent.Http.ShouldHaveCalled(TestAgent.TenantUrl + "/api/brinefen_device/agent_public_key").WithVerb(HttpMethod.Put);
+        var summary = File.ReadAllText(Path.Combine(agent.Environment.SettingsPath, "instance_summary.json"));
+        Assert.Contains("gw.test", summary);
+        Assert.Contains("https://portal.test/", summary);
     }
 
     [Fact, System.Runtime.Versioning.SupportedOSPlatform("linux")]

@@ -5,6 +5,7 @@ using Brinefen.Agent.DataModels.Interfaces.Configuration;
 using Brinefen.Agent.DataModels.Interfaces.Configuration.DeviceOptions;
 using Brinefen.Agent.DataModels.Interfaces.Configuration.DeviceOptions.Snmp;
 using Brinefen.Agent.DataModels.Interfaces.Encryption;
+using Brinefen.Agent.DataModels.Interfaces.Setup;
 using Brinefen.Agent.DataModels.Interfaces.SyncEngine;
 using Brinefen.Agent.Features.SystemInfo;
 using Brinefen.Agent.Services.LogDumper.Services;
@@ -29,7 +30,8 @@ public class SyncService(
     ILogDumperService logDumperService,
     SystemInfoFeature systemInfoFeature,
     IAgentVersionProvider agentVersionProvider,
-    IRsaCryptoService rsaCryptoService) : ISyncService
+    IRsaCryptoService rsaCryptoService,
+    IComputerUuidService computerUuidService) : ISyncService
 {
     private DateTime? _lastSyncTime;
 
@@ -75,7 +77,8 @@ public class SyncService(
 
         IDeviceOptions options = result.Value;
         storageService.Update(options.Shop, options.Device, options.ManagedAntiVirusSettings, options.PatchManagementSettings,
-            options.WindowsPatchManagementSettings, options.PingChecks, options.RemoteApplications);
+            options.WindowsPatchManagementSettings, result.Value.PingChecks, result.Value.RemoteApplications);
+        computerUuidService.Uuid = result.Value.Device?.ComputerUuid;
         if (options.Device?.BrinefenOptionStorage is ISnmpPolicy snmpPolicy)
             await snmpService.UpdatePolicy(snmpPolicy);
         return result;

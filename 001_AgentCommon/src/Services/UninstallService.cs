@@ -57,7 +57,8 @@ public class UninstallService(ILogger logger, IEnvironment environment, IPosixPr
             // systemd-run starts the script as a transient unit five seconds later, outside the
             // agent's own process, so the script can stop the agent without killing itself.
             var forceFlag = force ? " --force" : "";
-            await _processService.ExecuteCommandAsync("systemd-run", $"--on-active=5 {uninstallScriptPath}{forceFlag}", 2);
+            var result = await _processService.ExecuteCommandAsync("systemd-run", $"--on-active=5 {uninstallScriptPath}{forceFlag}", 2);
+            _logger.Information("systemd-run started on {UninstallScriptPath}{ForceFlag}: exit code {ExitCode}", uninstallScriptPath, forceFlag, result.ExitCode);
         }
         catch (Exception ex)
         {
