@@ -25,13 +25,8 @@ public enum VersionCode
 public enum SnmpType
 {
     GetRequestPdu = 0xA0,
-    GetNextRequestPdu = 0xA1,
     ResponsePdu = 0xA2,
-    SetRequestPdu = 0xA3,
     TrapV1Pdu = 0xA4,
-    GetBulkRequestPdu = 0xA5,
-    InformRequestPdu = 0xA6,
-    TrapV2Pdu = 0xA7,
     ReportPdu = 0xA8,
 }
 
@@ -39,24 +34,7 @@ public enum SnmpType
 public enum ErrorCode
 {
     NoError = 0,
-    TooBig = 1,
     NoSuchName = 2,
-    BadValue = 3,
-    ReadOnly = 4,
-    GenError = 5,
-    NoAccess = 6,
-    WrongType = 7,
-    WrongLength = 8,
-    WrongEncoding = 9,
-    WrongValue = 10,
-    NoCreation = 11,
-    InconsistentValue = 12,
-    ResourceUnavailable = 13,
-    CommitFailed = 14,
-    UndoFailed = 15,
-    AuthorizationError = 16,
-    NotWritable = 17,
-    InconsistentName = 18,
 }
 
 /// <summary>Any failure of this library: bad data on the wire, a missing reply, an agent error.</summary>

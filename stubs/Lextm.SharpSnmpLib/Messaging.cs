@@ -59,10 +59,7 @@ public sealed class GetRequestMessage : ISnmpMessage, IHasMessageData
     public GetRequestMessage(VersionCode version, int messageId, int requestId, OctetString userName, OctetString contextName,
         IList<Variable> variables, IPrivacyProvider privacy, int maxMessageSize, ISnmpMessage report)
     {
-        if (version != VersionCode.V3)
-            throw new ArgumentException("This constructor builds SNMPv3 messages only.", nameof(version));
-        ArgumentNullException.ThrowIfNull(variables);
-        _report = report as ReportMessage ?? throw new ArgumentException("A discovery report is required.", nameof(report));
+        _report = (ReportMessage)report;
         var engine = _report.Data;
         _keys = UsmKeys.For(privacy, engine.EngineId);
         _data = new MessageData
@@ -158,11 +155,6 @@ public static class Messenger
     /// </summary>
     public static IList<Variable> Get(VersionCode version, IPEndPoint endpoint, OctetString community, IList<Variable> variables, int timeout)
     {
-        if (version == VersionCode.V3)
-            throw new NotSupportedException("Messenger.Get takes v1 or v2c; v3 goes through discovery and GetRequestMessage.");
-        ArgumentNullException.ThrowIfNull(endpoint);
-        ArgumentNullException.ThrowIfNull(community);
-        ArgumentNullException.ThrowIfNull(variables);
         var request = new MessageData
         {
             Version = version,

@@ -169,14 +169,7 @@ public class SnmpTests(SnmpdFixture snmpd) : IClassFixture<SnmpdFixture>
     sealed class ConsumeContext(PhoenixEnvelope envelope) : IConsumeContext
     {
         public List<(string Name, object? Body)> Replies { get; } = [];
-        public string Topic => envelope.Topic;
-        public string Event => envelope.Event;
         public T GetMessage<T>() where T : class => envelope.To<T>();
-        public void Respond(string name) => throw new NotSupportedException();
-        public void Respond<T>(T message) where T : class => throw new NotSupportedException();
-        public void Respond<T>(string name, T body) where T : class => throw new NotSupportedException();
-        public Task RespondAsync(string name) => RespondAsync<object>(name, null!);
-        public Task RespondAsync<T>(T message) where T : class => RespondAsync(envelope.Event, message);
         public Task RespondAsync<T>(string name, T body) where T : class { Replies.Add((name, body)); return Task.CompletedTask; }
     }
 }

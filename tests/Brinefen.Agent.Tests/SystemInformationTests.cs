@@ -131,7 +131,6 @@ public class SystemInformationTests
         public IProcessResult ExecuteCommand(string cmd, string arguments, Dictionary<string, string> env, int timeoutSeconds = 10) => ExecuteCommand(cmd, arguments);
         public Task<IProcessResult> ExecuteCommandAsync(string cmd, string arguments = "", int timeoutSeconds = 10, CancellationToken ct = default) => Task.FromResult(ExecuteCommand(cmd, arguments));
         public Task<IProcessResult> ExecuteCommandAsync(string cmd, string arguments, Dictionary<string, string> env, int timeoutSeconds = 10, CancellationToken ct = default) => ExecuteCommandAsync(cmd, arguments);
-        public IProcessResult ExecuteCommandAsUser(string cmd, string arguments, string userName, int timeoutSeconds = 10) => ExecuteCommand(cmd, arguments);
         public Task<IProcessResult> ExecuteCommandAsUserAsync(string cmd, string arguments, string userName, int timeoutSeconds = 10, CancellationToken ct = default) => ExecuteCommandAsync(cmd, arguments);
         protected override bool IsCriticalProcess(Process process, out string name) => throw new NotSupportedException();
         protected override IEnumerable<Process> GetProcessesByPath(string fullPath) => [];

@@ -1,5 +1,6 @@
 using System.Text.Json;
 using Serilog;
+using Brinefen.Agent.Extensions;
 using Brinefen.Agent.Features.Cli.Contracts.Messages;
 using Brinefen.Agent.Features.Ipc;
 using Brinefen.Agent.IPC.NamedPipe;

@@ -1,12 +1,9 @@
-using System.Text.Json;
-
 namespace Brinefen.Agent.DataModels.Interfaces.ActionQueue;
 
 public interface IActionQueueEvent
 {
     long Id { get; }
     ActionQueueEventName Name { get; }
-    JsonElement Parameters { get; }
 
     /// <summary>The parameters read as T; null when they cannot be read.</summary>
     T? ParametersAs<T>() where T : class, new();

@@ -1,5 +1,4 @@
 using Brinefen.Agent.DataModels.Interfaces.Monitoring;
-using Brinefen.Agent.DataModels.Interfaces.Splashtop;
 using Brinefen.Agent.DataModels.Interfaces.Ticketing;
 using CSharpFunctionalExtensions;
 
@@ -56,13 +55,6 @@ public interface IRentabexTenantApi
     Task<IResult<IAlertedTriggerResponse>> CreateAlert(IAlertEvent alertEvent, CancellationToken cancellationToken = default);
 
     Task<IResult> RemoveAlert(IAlertEvent alertEvent, CancellationToken cancellationToken = default);
-
-    Task<IResult> SendRemoteAccessEvent(
-        string remoteAccessUuid,
-        string password,
-        string maskedPassword,
-        RemoteAccessEventType eventType,
-        CancellationToken cancellationToken = default);
 
     Task<IResult> SendPublicKeyAsync(string publicKey, CancellationToken cancellationToken = default);
 }

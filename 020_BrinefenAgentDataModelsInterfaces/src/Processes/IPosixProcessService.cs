@@ -6,6 +6,5 @@ public interface IPosixProcessService : IProcessService
     IProcessResult ExecuteCommand(string command, string arguments, Dictionary<string, string> environmentVariables, int timeoutSeconds = 10);
     Task<IProcessResult> ExecuteCommandAsync(string command, string arguments = "", int timeoutSeconds = 10, CancellationToken ct = default);
     Task<IProcessResult> ExecuteCommandAsync(string command, string arguments, Dictionary<string, string> environmentVariables, int timeoutSeconds = 10, CancellationToken ct = default);
-    IProcessResult ExecuteCommandAsUser(string command, string arguments, string userName, int timeoutSeconds = 10);
     Task<IProcessResult> ExecuteCommandAsUserAsync(string command, string arguments, string userName, int timeoutSeconds = 10, CancellationToken ct = default);
 }

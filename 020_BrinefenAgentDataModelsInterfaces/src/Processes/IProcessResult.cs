@@ -7,7 +7,6 @@ public interface IProcessResult
     int ExitCode { get; }
     string ErrorMessage { get; }
     IProcessOutput Output { get; set; }
-    bool HadErrors { get; }
 
     string ToAllOutput();
 

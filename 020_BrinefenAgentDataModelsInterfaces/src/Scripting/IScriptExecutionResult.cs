@@ -4,6 +4,5 @@ public interface IScriptExecutionResult
 {
     string Output { get; }
     int ExitCode { get; }
-    TimeSpan Duration { get; }
     string? ErrorMessage { get; }
 }

@@ -2,5 +2,4 @@ namespace Brinefen.Agent.DataModels.Interfaces.ServiceAbstractions;
 
 public interface IConsumeContext<T> : IConsumeContext where T : class
 {
-    T Message { get; }
 }

@@ -12,6 +12,5 @@ public interface IPackageManager
     /// <summary>Refreshes the package index; without force only when it is due.</summary>
     Task<bool> UpdatePackageIndexAsync(bool force, CancellationToken ct = default);
     Task<IPackageInfo[]> ListPackagesAsync(CancellationToken ct = default);
-    Task<IPackageInfo[]> FindPackagesAsync(string[] packageNames, CancellationToken cancellationToken = default);
     Task<bool> InstallPackageAsync(FileInfo packageFileInfo, CancellationToken cancellationToken = default);
 }

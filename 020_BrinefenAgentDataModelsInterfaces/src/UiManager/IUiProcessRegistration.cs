@@ -2,5 +2,4 @@ namespace Brinefen.Agent.DataModels.Interfaces.UiManager;
 
 public interface IUiProcessRegistration
 {
-    string Username { get; set; }
 }

@@ -7,7 +7,7 @@ public interface IDependencyManager
     /// <summary>
     /// Returns the package manager for the distribution this manager serves.
     /// </summary>
-    Task<IPackageManager?> GetPackageManagerAsync(CancellationToken cancellationToken = default);
+    Task<IPackageManager> GetPackageManagerAsync(CancellationToken cancellationToken = default);
 
     Task InstallAgentDependenciesAsync(CancellationToken cancellationToken = default);
 

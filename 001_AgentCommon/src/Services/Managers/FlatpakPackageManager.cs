@@ -120,7 +120,7 @@ public class FlatpakPackageManager : BasePackageManager
         return packages.ToArray();
     }
 
-    private new static PackageInfo? ParsePackageLine(string packageLine)
+    private static PackageInfo? ParsePackageLine(string packageLine)
     {
         if (string.IsNullOrWhiteSpace(packageLine))
         {

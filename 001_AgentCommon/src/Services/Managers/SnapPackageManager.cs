@@ -119,7 +119,7 @@ public partial class SnapPackageManager(
     /// <summary>
     /// Hides the tab-separated base parser because snap output is space-aligned.
     /// </summary>
-    private new static PackageInfo? ParsePackageLine(string packageLine)
+    private static PackageInfo? ParsePackageLine(string packageLine)
     {
         if (string.IsNullOrWhiteSpace(packageLine))
             return null;

@@ -119,7 +119,7 @@ public abstract class RpmPackageManager(IPosixProcessService posixProcessService
 
     private static readonly Regex PackageNameRegex = new(@"^[A-Za-z0-9][A-Za-z0-9._+~^:-]*$", RegexOptions.Compiled);
 
-    private new static PackageInfo? ParsePackageLine(string line)
+    private static PackageInfo? ParsePackageLine(string line)
     {
         if (string.IsNullOrWhiteSpace(line))
         {

@@ -9,7 +9,7 @@ using Brinefen.Agent.Logging;
 namespace Brinefen.Agent.Features.ActionQueue.Handlers;
 
 /// <summary>
-/// Handles remote force-sync actions by queueing a default sync. Errors are swallowed and a null
+/// Handles remote force-sync actions by queueing a forced sync. Errors are swallowed and a null
 /// result is returned.
 /// </summary>
 public class SyncHandler : IActionHandler

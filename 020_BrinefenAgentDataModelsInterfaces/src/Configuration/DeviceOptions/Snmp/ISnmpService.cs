@@ -8,5 +8,4 @@ public interface ISnmpService
     Task<ISnmpCachedReply> QueryCached(ISnmpCachedQuery query);
     Task UpdatePolicy(ISnmpPolicy policy);
     Task PollDevices(CancellationToken cancellationToken = default);
-    Task<ISnmpDeviceInfo[]> QueryCachedAll();
 }
