@@ -75,10 +75,10 @@ public class SyncService(
         if (result.IsFailure)
             return result;
 
-        IDeviceOptions options = result.Value;
+        var options = result.Value;
         storageService.Update(options.Shop, options.Device, options.ManagedAntiVirusSettings, options.PatchManagementSettings,
-            options.WindowsPatchManagementSettings, result.Value.PingChecks, result.Value.RemoteApplications);
-        computerUuidService.Uuid = result.Value.Device?.ComputerUuid;
+            options.WindowsPatchManagementSettings, options.PingChecks, options.RemoteApplications);
+        computerUuidService.Uuid = options.Device?.ComputerUuid;
         if (options.Device?.BrinefenOptionStorage is ISnmpPolicy snmpPolicy)
             await snmpService.UpdatePolicy(snmpPolicy);
         return result;
