@@ -1,4 +1,5 @@
 using System;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
@@ -206,12 +207,13 @@ public class JalmetecApi : IJalmetecApi
             // The metric value is the version object serialized to a JSON string, then sent as a
             // string field inside the outer JSON body. Removing line breaks and backslashes keeps
             // the nested text flat; a version containing a backslash or quote loses its
-            // backslashes, so the server may see altered text.
+            // backslashes, so the server may see altered text. The relaxed encoder leaves other
+            // characters, such as the plus sign of build metadata, unescaped.
             var metric = new
             {
                 agentid = _deviceConfig.DeviceUuid,
                 metricname = "Jalmetec_Client_Version",
-                metricvalue = JsonSerializer.Serialize(new { version = version }).Replace("\n", "").Replace("\r", "").Replace("\\", "")
+                metricvalue = JsonSerializer.Serialize(new { version = version }, new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }).Replace("\n", "").Replace("\r", "").Replace("\\", "")
             };
             // The leading slash in the segment is tolerated by Flurl, which joins segments with a
             // single separator, so the final path matches the other device_api calls.

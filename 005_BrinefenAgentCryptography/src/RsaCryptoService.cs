@@ -130,12 +130,14 @@ public class RsaCryptoService : IRsaCryptoService
 
             using var rsa = RSA.Create(KeySize);
             var pem = rsa.ExportRSAPrivateKeyPem();
-            File.WriteAllText(_keyFilePath, pem);
 
-            // On Unix the file is limited to owner read and write; on Windows it keeps the default
-            // permissions.
+            // On Unix the file is created limited to owner read and write, so it is never readable
+            // by others; on Windows it keeps the default permissions.
+            var fileOptions = new FileStreamOptions { Mode = FileMode.CreateNew, Access = FileAccess.Write };
             if (!OperatingSystem.IsWindows())
-                File.SetUnixFileMode(_keyFilePath, UnixFileMode.UserRead | UnixFileMode.UserWrite);
+                fileOptions.UnixCreateMode = UnixFileMode.UserRead | UnixFileMode.UserWrite;
+            using (var writer = new StreamWriter(_keyFilePath, fileOptions))
+                writer.Write(pem);
 
             _logger.Information("Generated new RSA key pair at {Path}", _keyFilePath);
         }

@@ -63,6 +63,7 @@ public class InstallTests
         await container.Resolve<IDependencyManagerResolver>().Resolve(OsType.Ubuntu).InstallAgentDependenciesAsync();
 
         Assert.Contains(processes.Calls, call => call.StartsWith("apt install") && call.EndsWith(" " + fuse));
+        Assert.All(processes.Calls.Where(call => call.StartsWith("apt install")), call => Assert.Contains("-o Dpkg::Options::=--force-confold", call));
     }
 
     private sealed class FixedOs(string version) : IOsDetectionService

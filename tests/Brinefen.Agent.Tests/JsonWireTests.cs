@@ -1,7 +1,9 @@
 using System.Text.Json;
 using Brinefen.Agent.Api.Contracts;
+using Brinefen.Agent.Configuration.Models;
 using Brinefen.Agent.DataModels.Contracts.Scripting;
 using Brinefen.Agent.DataModels.Interfaces.ActionQueue;
+using Brinefen.Agent.DataModels.Interfaces.Configuration.DeviceOptions;
 using Brinefen.Agent.DataModels.Interfaces.Scripting;
 using Brinefen.Agent.Json;
 using Xunit;
@@ -30,5 +32,24 @@ public class JsonWireTests
         Assert.Contains("\"script_type\":\"sh\"", written);
         Assert.Contains("\"script_run_as\":\"User\"", written);
         Assert.DoesNotContain("\"Name\"", written);
+    }
+
+    [Fact]
+    public void PolicyListsReadThroughTheirInterfacesEqualEventLogPoliciesHashAlikeAndABadWindowIsNull()
+    {
+        const string json = """
+            {"event_log":[{"name":"sec","queries":[{"event_id":"4625"}]},{"name":"sec","queries":[{"event_id":"4625"}]}],
+             "process_monitors":[{"name":"web","processes":[{"name":"nginx"}]}],"service_monitors":[{"name":"ssh","services":[{"name":"sshd"}]}],
+             "application_management_policy":{"schedule":{"window":{"start":"soon","end":"10:00"},"interval":"2"}}}
+            """;
+
+        var policy = JsonSerializer.Deserialize<BrinefenOptions>(json, BrinefenJsonSerializerOptions.Create())!;
+        IBrinefenOptions options = policy;
+
+        Assert.Single(options.ProcessMonitors![0].Processes);
+        Assert.Single(options.ServiceMonitors![0].Services);
+        Assert.Single(options.EventLogPolicies!.ToHashSet());
+        Assert.Null(policy.ApplicationManagementPolicy.Schedule.Window);
+        Assert.Equal("2", policy.ApplicationManagementPolicy.Schedule.Interval);
     }
 }

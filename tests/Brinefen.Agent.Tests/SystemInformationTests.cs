@@ -88,14 +88,38 @@ public class SystemInformationTests
     }
 
     [Fact]
-    public async Task FlatpakColumnsGiveOriginAsVendorAndSkipRowsWithoutVersion()
+    public async Task FlatpakColumnsGiveOriginAsVendorAndKeepRowsWithoutVersion()
     {
         var packages = await new FlatpakPackageManager(new CannedProcessService("flatpak",
             "org.mozilla.firefox\t122.0.1\tflathub",
             "org.gtk.Gtk3theme.Adwaita-dark\t\tflathub"), Locator, Log.Logger, NewCache()).ListPackagesAsync();
 
-        var firefox = Assert.Single(packages);
-        Assert.Equal(("org.mozilla.firefox", "122.0.1", "flathub"), (firefox.Name, firefox.Version, firefox.Vendor));
+        Assert.Equal(2, packages.Length);
+        Assert.Equal(("org.mozilla.firefox", "122.0.1", "flathub"), (packages[0].Name, packages[0].Version, packages[0].Vendor));
+        Assert.Equal(("org.gtk.Gtk3theme.Adwaita-dark", null, "flathub"), (packages[1].Name, packages[1].Version, packages[1].Vendor));
+    }
+
+    [Fact]
+    public async Task FlatpakIndexRefreshUpdatesMetadataOnly()
+    {
+        var processes = new CannedProcessService("flatpak");
+
+        Assert.True(await new FlatpakPackageManager(processes, Locator, Log.Logger, NewCache()).UpdatePackageIndexAsync(true));
+
+        Assert.Equal(["flatpak update --appstream -y --noninteractive"], processes.Calls);
+    }
+
+    [Fact]
+    public async Task FindPackagesKeepsTheFoundRecordsWhenAnotherNameIsMissing()
+    {
+        var dpkg = await new AptPackageManager(new CannedProcessService("dpkg-query",
+            "Package: bash||Version: 5.2.15-2+b8||Source: bash") { ExitCode = 1 }, Locator, Log.Logger, NewCache()).FindPackagesAsync(["bash", "no-such-package"]);
+        var rpm = await new DnfPackageManager(new CannedProcessService("rpm",
+            "bash|5.2.26-3.fc40|Fedora Project|1700000000", "package no-such-package is not installed") { ExitCode = 1 },
+            Locator, Log.Logger, NewCache()).FindPackagesAsync(["bash", "no-such-package"]);
+
+        Assert.Equal("bash", Assert.Single(dpkg).Name);
+        Assert.Equal("bash", Assert.Single(rpm).Name);
     }
 
     [Fact]
@@ -114,18 +138,19 @@ public class SystemInformationTests
 
     /// <summary>
     /// Records every command line; answers the given command (and `which`) with its lines as a run
-    /// that exited 0; any other command fails to run.
+    /// that exited with ExitCode (0 unless set); any other command fails to run.
     /// </summary>
     internal sealed class CannedProcessService(string command, params string[] lines) : ProcessServiceBase, IPosixProcessService
     {
         public List<string> Calls { get; } = [];
+        public int ExitCode { get; init; }
 
         public IProcessResult ExecuteCommand(string cmd, string arguments, int timeoutSeconds = 10)
         {
             Calls.Add($"{cmd} {arguments}");
             var output = new ProcessOutputBuilder();
             foreach (var line in lines) output.AddOutput(line);
-            return cmd == command || cmd == "which" ? ProcessResult.CreateCompleted(0, output) : ProcessResult.CreateFailed($"unexpected {cmd}");
+            return cmd == command || cmd == "which" ? ProcessResult.CreateCompleted(cmd == command ? ExitCode : 0, output) : ProcessResult.CreateFailed($"unexpected {cmd}");
         }
 
         public IProcessResult ExecuteCommand(string cmd, string arguments, Dictionary<string, string> env, int timeoutSeconds = 10) => ExecuteCommand(cmd, arguments);

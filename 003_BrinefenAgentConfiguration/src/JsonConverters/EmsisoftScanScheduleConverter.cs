@@ -14,10 +14,11 @@ public class EmsisoftScanScheduleConverter : JsonConverter<EmsisoftScanSchedule>
 {
     /// <summary>
     /// Any failure, including a token that is not an object, is logged and turns into a null
-    /// schedule rather than an exception.
+    /// schedule rather than an exception, with the reader moved past the whole value.
     /// </summary>
     public override EmsisoftScanSchedule? Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
     {
+        var valueStart = reader;
         try
         {
             if (reader.TokenType != JsonTokenType.StartObject)
@@ -27,9 +28,8 @@ public class EmsisoftScanScheduleConverter : JsonConverter<EmsisoftScanSchedule>
 
             var emsisoftSchedule = new EmsisoftScanSchedule();
 
-            // Unknown property names are skipped only when their value is a scalar. A nested
-            // object or array value makes the loop read its inner properties as if they were
-            // schedule properties, and its end ends the schedule early.
+            // Unknown property names are skipped with their whole value, nested objects and arrays
+            // included.
             while (reader.Read())
             {
                 if (reader.TokenType == JsonTokenType.EndObject)
@@ -115,6 +115,9 @@ public class EmsisoftScanScheduleConverter : JsonConverter<EmsisoftScanSchedule>
                         case "silent":
                             emsisoftSchedule.Silent = ConvertToBoolean(ref reader);
                             break;
+                        default:
+                            reader.Skip();
+                            break;
                     }
                 }
             }
@@ -124,6 +127,8 @@ public class EmsisoftScanScheduleConverter : JsonConverter<EmsisoftScanSchedule>
         catch (Exception exception)
         {
             Log.Error(exception, "Error while deserializing {emsisoftSchedule}.", nameof(EmsisoftScanSchedule));
+            reader = valueStart;
+            reader.Skip();
             return null;
         }
     }

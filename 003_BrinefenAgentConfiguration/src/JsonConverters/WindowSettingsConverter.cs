@@ -40,10 +40,12 @@ public class WindowSettingsConverter : JsonConverter<WindowSettings>
     }
 
     /// <summary>
-    /// A missing start, a non-object token or any read error makes the whole window null.
+    /// A missing start, a non-object token or any read error makes the whole window null, and the
+    /// reader is then moved past the whole value.
     /// </summary>
     public override WindowSettings? Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
     {
+        var valueStart = reader;
         try
         {
             if (reader.TokenType != JsonTokenType.StartObject)
@@ -121,6 +123,8 @@ public class WindowSettingsConverter : JsonConverter<WindowSettings>
         catch (Exception exception)
         {
             Log.Error(exception, "Exception while deserializing WindowSettings");
+            reader = valueStart;
+            reader.Skip();
             return null;
         }
     }

@@ -42,8 +42,7 @@ public class EventLogPolicy : IEventLogPolicy, IEquatable<EventLogPolicy>
     }
 
     /// <summary>
-    /// Queries is hashed by reference, so equal policies holding different list instances can hash
-    /// differently.
+    /// Queries is hashed by its items in order, as Equals compares them.
     /// </summary>
-    public override int GetHashCode() => unchecked(Name.GetHashCode() * 23) ^ Queries.GetHashCode() ;
+    public override int GetHashCode() => unchecked(Queries.Aggregate(Name.GetHashCode() * 23, (hash, query) => hash * 397 ^ query.GetHashCode())) ;
 }

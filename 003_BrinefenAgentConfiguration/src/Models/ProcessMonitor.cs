@@ -1,5 +1,6 @@
 using Brinefen.Agent.DataModels.Interfaces.Configuration.DeviceOptions;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 
 namespace Brinefen.Agent.Configuration.Models;
@@ -19,9 +20,9 @@ public class ProcessMonitor : MonitorBase, IProcessMonitor
     #region IProcessMonitor
     IList<IProcessInfo> IProcessMonitor.Processes
     {
-        // Both casts throw unless the list's runtime type implements the target interface.
-        get => (IList<IProcessInfo>)Processes;
-        set => Processes = (IList<ProcessInfo>)value;
+        // Each access copies the items into a new list of the other element type.
+        get => Processes.Cast<IProcessInfo>().ToList();
+        set => Processes = value.Cast<ProcessInfo>().ToList();
     }
     #endregion
 }

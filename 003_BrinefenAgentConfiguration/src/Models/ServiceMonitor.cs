@@ -1,5 +1,6 @@
 using Brinefen.Agent.DataModels.Interfaces.Configuration.DeviceOptions;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 
 namespace Brinefen.Agent.Configuration.Models;
@@ -21,9 +22,9 @@ public class ServiceMonitor : MonitorBase, IServiceMonitor
 
     IList<IServiceInfo> IServiceMonitor.Services
     {
-        // The casts throw unless the list's runtime type implements the target interface.
-        get => (IList<IServiceInfo>)Services;
-        set => Services = (IList<ServiceInfo>)value;
+        // Each access copies the items into a new list of the other element type.
+        get => Services.Cast<IServiceInfo>().ToList();
+        set => Services = value.Cast<ServiceInfo>().ToList();
     }
 
     #endregion

@@ -211,8 +211,11 @@ public abstract class ConfigServiceBase<T> : IEditableConfigService, IDisposable
 
     public void Dispose()
     {
-        // The timer is disposed under the same lock that creates it, so no new timer appears after
-        // this point.
+        // The watcher is unsubscribed first and the timer is disposed under the same lock that
+        // creates it, so no new timer appears after this point.
+        if ( _watcher != null )
+            _watcher.Changed -= OnFileChanged ;
+
         lock ( _timerLock )
         {
             _debounceTimer?.Dispose() ;

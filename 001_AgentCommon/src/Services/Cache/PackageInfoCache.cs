@@ -24,7 +24,7 @@ public class PackageInfoCache : IPackageInfoCache
     public PackageInfoCache(IMemoryCache memoryCache)
     {
         _memoryCache = memoryCache;
-        _random = new Random();
+        _random = Random.Shared;
         _locks = new ConcurrentDictionary<string, SemaphoreSlim>();
     }
 

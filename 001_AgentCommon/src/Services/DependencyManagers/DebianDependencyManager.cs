@@ -49,8 +49,11 @@ public class DebianDependencyManager(
 
     public override async Task<bool> AddMicrosoftRepositoryAsync(CancellationToken ct)
     {
-        // Download Microsoft package repository configuration
-        var downloadResult = await ProcessService.ExecuteCommandAsync("curl", $"-sSL {MicrosoftRepoUrl} -o /tmp/packages-microsoft-prod.deb",
+        // Download Microsoft package repository configuration into a new folder that only this
+        // user can open, so no other user can place or swap the file before dpkg installs it.
+        var stagingFolder = Directory.CreateTempSubdirectory().FullName;
+        var debPath = Path.Combine(stagingFolder, "packages-microsoft-prod.deb");
+        var downloadResult = await ProcessService.ExecuteCommandAsync("curl", $"-sSL {MicrosoftRepoUrl} -o {debPath}",
             120, ct);
 
         if (!downloadResult.IsSuccessful())
@@ -60,12 +63,12 @@ public class DebianDependencyManager(
             return false;
         }
 
-        // The finally block removes the staged file whether dpkg succeeds, fails or throws, but
+        // The finally block removes the staged folder whether dpkg succeeds, fails or throws, but
         // not when the download itself failed.
         try
         {
             // Install the package configuration
-            var installResult = await ProcessService.ExecuteCommandAsync("dpkg", "-i /tmp/packages-microsoft-prod.deb",
+            var installResult = await ProcessService.ExecuteCommandAsync("dpkg", $"-i {debPath}",
                 60, ct);
 
             if (!installResult.IsSuccessful())
@@ -79,8 +82,8 @@ public class DebianDependencyManager(
         }
         finally
         {
-            // Clean up temporary file
-            await ProcessService.ExecuteCommandAsync("rm", "/tmp/packages-microsoft-prod.deb", 
+            // Clean up temporary folder
+            await ProcessService.ExecuteCommandAsync("rm", $"-r {stagingFolder}", 
                 10, ct);
         }
     }

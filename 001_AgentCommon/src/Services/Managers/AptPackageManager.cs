@@ -68,15 +68,16 @@ public class AptPackageManager(IPosixProcessService posixProcessService, IComman
 
         // Use Dpkg::Options to handle configuration file conflicts non-interactively
         // --force-confdef: use default action for modified conf files if available
+        // --force-confold: else keep the locally modified conf file
         var envVars = new Dictionary<string, string>
         {
             { "DEBIAN_FRONTEND", "noninteractive" }
         };
 
-        // DEBIAN_FRONTEND=noninteractive stops debconf from prompting. With -y and
-        // --force-confdef, nothing waits for a terminal, which would otherwise hold the call until
+        // DEBIAN_FRONTEND=noninteractive stops debconf from prompting. With -y,
+        // --force-confdef and --force-confold, nothing waits for a terminal, which would otherwise hold the call until
         // the one-hour limit.
-        var result = await PosixProcessService.ExecuteCommandAsync(Name, $"install -y -o Dpkg::Options::=--force-confdef {packageName}", environmentVariables: envVars, timeoutSeconds: InstallTimeoutSeconds, ct: ct);
+        var result = await PosixProcessService.ExecuteCommandAsync(Name, $"install -y -o Dpkg::Options::=--force-confdef -o Dpkg::Options::=--force-confold {packageName}", environmentVariables: envVars, timeoutSeconds: InstallTimeoutSeconds, ct: ct);
 
         if (!result.IsSuccessful())
         {

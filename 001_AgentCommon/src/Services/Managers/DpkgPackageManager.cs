@@ -100,12 +100,11 @@ public abstract class DpkgPackageManager(IPosixProcessService posixProcessServic
         // All names go into a single dpkg-query call, separated by spaces.
         var result = await PosixProcessService.ExecuteCommandAsync("dpkg-query", "-W -f=\"Package: ${Package}||Version: ${Version}||Source: ${Source}\n\" " + packageList, timeoutSeconds: 60, ct: cancellationToken);
 
-        // dpkg-query returns non-zero when any requested name is unknown. In that case the whole
-        // batch yields an empty array, including packages that were found.
+        // dpkg-query returns non-zero when any requested name is unknown, but still prints the
+        // packages that were found, so the output is parsed either way.
         if (!result.IsSuccessful())
         {
             Logger.Debug("Failed to retrieve packages via dpkg-query. Exit code: {ExitCode}, Error: {Error}, Output: {Output}", result.ExitCode, result.ErrorMessage, result.ToAllOutput());
-            return [];
         }
 
         var outputText = result.ToAllOutput();

@@ -94,7 +94,7 @@ public class FlatpakPackageManager : BasePackageManager
             var installedPackages = await ListPackagesAsync(cancellationToken);
             return installedPackages.Where(p => validNames.Contains(p.Name)).ToArray();
         }
-        catch (Exception ex)
+        catch (Exception ex) when (ex is not OperationCanceledException)
         {
             Logger.Debug(ex, "Failed to retrieve packages via flatpak, returning empty array");
             return [];
@@ -178,8 +178,9 @@ public class FlatpakPackageManager : BasePackageManager
     /// <inheritdoc />
     protected override async Task<bool> UpdatePackageIndexInternalAsync(CancellationToken ct = default)
     {
-        // This updates installed applications as well as metadata, and does it without prompting.
-        var result = await PosixProcessService.ExecuteCommandAsync(Name, "update -y --noninteractive", timeoutSeconds: 300, ct: ct);
+        // --appstream refreshes the remotes' metadata only, leaving installed applications as they
+        // are, and does it without prompting.
+        var result = await PosixProcessService.ExecuteCommandAsync(Name, "update --appstream -y --noninteractive", timeoutSeconds: 300, ct: ct);
         if (!result.IsSuccessful())
         {
             Logger.Warning("flatpak update failed. Exit code: {ExitCode}, Error: {Error}", result.ExitCode, result.ErrorMessage);
@@ -233,9 +234,9 @@ public class FlatpakPackageManager : BasePackageManager
     }
 
     /// <summary>
-    /// Fields are tab-separated. Application and version must be non-empty, so a row without a
-    /// version is skipped, while origin may be empty.
+    /// Fields are tab-separated. Application must be non-empty, while version and origin may be
+    /// empty.
     /// </summary>
-    private static readonly Regex FlatpakLineRegex = new(@"^(?<application>[^\t]+)\t(?<version>[^\t]+)\t(?<origin>[^\t]*)", RegexOptions.Compiled);
+    private static readonly Regex FlatpakLineRegex = new(@"^(?<application>[^\t]+)\t(?<version>[^\t]*)\t(?<origin>[^\t]*)", RegexOptions.Compiled);
     private const string FlatpakCommandList = "list";
 }

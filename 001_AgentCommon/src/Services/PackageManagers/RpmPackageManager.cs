@@ -72,12 +72,11 @@ public abstract class RpmPackageManager(IPosixProcessService posixProcessService
         // the full listing.
         var result = await _posixProcessService.ExecuteCommandAsync("rpm", $"-q --qf %{{NAME}}|%{{VERSION}}-%{{RELEASE}}|%{{VENDOR}}|%{{INSTALLTIME}}\n {packagesArg}", ct: cancellationToken);
 
-        // rpm -q exits non-zero if any named package is missing, so one unknown name empties the
-        // whole result.
+        // rpm -q exits non-zero if any named package is missing, but still prints the records of
+        // the installed ones, so the output is parsed either way.
         if (!result.IsSuccessful())
         {
             Logger.Debug("Failed to retrieve packages via rpm. Exit code: {ExitCode}, Error: {Error}, Output: {Output}", result.ExitCode, result.ErrorMessage, result.ToAllOutput());
-            return [];
         }
 
         var output = result.ToAllOutput();
