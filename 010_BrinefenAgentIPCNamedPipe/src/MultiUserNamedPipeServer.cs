@@ -4,6 +4,7 @@ using Brinefen.Agent.DataModels.Contracts.EventArgs;
 using Brinefen.Agent.DataModels.Interfaces.Ipc;
 using Brinefen.Agent.Extensions.System;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -23,9 +24,9 @@ public class MultiUserNamedPipeServer<TMessageType> : IConnection<TMessageType> 
     private readonly string _name;
 
     /// <summary>
-    /// A plain Dictionary, mutated from disconnect callbacks while the send methods enumerate it.
+    /// Concurrent, since disconnect callbacks mutate it while the send methods enumerate it.
     /// </summary>
-    private readonly Dictionary<int, NamedPipeServer<TMessageType>> _namedPipes = new Dictionary<int, NamedPipeServer<TMessageType>>();
+    private readonly ConcurrentDictionary<int, NamedPipeServer<TMessageType>> _namedPipes = new ConcurrentDictionary<int, NamedPipeServer<TMessageType>>();
 
     private UserInfo[] _usersList;
 
@@ -122,7 +123,7 @@ public class MultiUserNamedPipeServer<TMessageType> : IConnection<TMessageType> 
                 namedPipeServer.Dispose();
                 // Reverse lookup by instance, since the event carries only the sender.
                 userIdToRemove = _namedPipes.FirstOrDefault((KeyValuePair<int, NamedPipeServer<TMessageType>> pair) => pair.Value == namedPipeServer).Key;
-                _namedPipes.Remove(userIdToRemove);
+                _namedPipes.TryRemove(userIdToRemove, out _);
             }
         });
         UserInfo userInfo = _usersList.FirstOrDefault((UserInfo u) => u.Id == userIdToRemove);

@@ -36,6 +36,7 @@ internal static class ProcessExtensions
             try
             {
                 var sb = new StringBuilder();
+                var afterCr = false;
                 while (true)
                 {
                     if (queue.TryDequeue(out char next))
@@ -44,17 +45,15 @@ internal static class ProcessExtensions
                         {
                             sb.Append(next);
                         }
-                        else
+                        // Treats "\r\n" as one line break so it does not produce an extra empty
+                        // line, even when the '\n' is queued after the '\r' was taken; a lone '\r'
+                        // or '\n' still ends a line.
+                        else if (next == '\r' || !afterCr)
                         {
                             action(sb.ToString());
                             sb.Clear();
-                            // Treats "\r\n" as one line break so it does not produce an extra
-                            // empty line; a lone '\r' or '\n' still ends a line.
-                            if (next == '\r' && queue.TryPeek(out char follow) && follow == '\n')
-                            {
-                                queue.TryDequeue(out _);
-                            }
                         }
+                        afterCr = next == '\r';
                     }
                     else
                     {

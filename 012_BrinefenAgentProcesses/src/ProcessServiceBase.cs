@@ -208,17 +208,17 @@ public abstract class ProcessServiceBase : IProcessService
             Arguments = arguments,
             CreateNoWindow = true,
             FileName = filePath
-        });
+        })?.Dispose();
     }
 
     public IResult<bool> IsProcessRunning(string processName)
     {
-        // Any disposes only the first match; the others are not disposed here.
-        return Result.Try(() => Process.GetProcessesByName(processName).Any(process =>
+        // Count visits every match, so each one is disposed.
+        return Result.Try(() => Process.GetProcessesByName(processName).Count(process =>
         {
             process.Dispose();
             return true;
-        }));
+        }) > 0);
     }
 
     /// <summary>
@@ -288,11 +288,11 @@ public abstract class ProcessServiceBase : IProcessService
 
     public IResult<bool> IsProcessRunningByPath(string fullPath)
     {
-        return Result.Try(() => GetProcessesByPath(fullPath).Any(process =>
+        return Result.Try(() => GetProcessesByPath(fullPath).Count(process =>
         {
             process.Dispose();
             return true;
-        }));
+        }) > 0);
     }
 
     public IResult KillProcessByPath(string fullPath)
@@ -314,7 +314,7 @@ public abstract class ProcessServiceBase : IProcessService
                             continue;
                         }
 
-                        KillProcessTree(process);
+                        KillProcessTreeInternal(process.Id, process);
                     }
                     catch (Exception exception)
                     {
@@ -441,6 +441,7 @@ public abstract class ProcessServiceBase : IProcessService
         catch (Exception exception)
         {
             Log.Error(exception, "Error killing process {pid}.", pid);
+            throw;
         }
         finally
         {

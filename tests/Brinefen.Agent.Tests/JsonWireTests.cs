@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Json;
 using Brinefen.Agent.Api.Contracts;
 using Brinefen.Agent.DataModels.Contracts.Scripting;
@@ -30,5 +31,14 @@ public class JsonWireTests
         Assert.Contains("\"script_type\":\"sh\"", written);
         Assert.Contains("\"script_run_as\":\"User\"", written);
         Assert.DoesNotContain("\"Name\"", written);
+    }
+
+    [Fact]
+    public void FractionalNumberReadIntoAStringKeepsItsDotUnderACommaCulture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try { Assert.Equal("1.5", JsonSerializer.Deserialize<string>("1.5", BrinefenJsonSerializerOptions.Create())); }
+        finally { CultureInfo.CurrentCulture = culture; }
     }
 }

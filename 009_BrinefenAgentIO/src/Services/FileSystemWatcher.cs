@@ -43,7 +43,9 @@ public class FileSystemWatcher : IFileSystemWatcher
         while (!Directory.Exists(path) && Path.IsPathRooted(path))
         {
             var directory = Path.GetDirectoryName(path);
-            path = directory ?? path;
+            if (directory == null)
+                break;
+            path = directory;
         }
 
         return path;

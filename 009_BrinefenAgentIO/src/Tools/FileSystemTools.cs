@@ -169,10 +169,10 @@ public class FileSystemTools : IFileSystemTools
 
     public void CreateDirectoriesAlongFilePath(string filePath)
     {
-        // A bare file name gives an empty folder path here, and Directory.CreateDirectory throws
-        // on an empty string.
+        // A bare file name gives an empty folder path here: the current folder, which is not created.
         var folderPath = Path.GetDirectoryName(filePath);
-        CreateDirectoryIfNotExist(folderPath);
+        if (!string.IsNullOrEmpty(folderPath))
+            CreateDirectoryIfNotExist(folderPath);
     }
 
     public Stream OpenFile(string path)
@@ -388,7 +388,7 @@ public class FileSystemTools : IFileSystemTools
 
         if (lastException != null)
         {
-            throw new Exception("Error deleting directory " + directoryPath, lastException);
+            throw new IOException("Error deleting directory " + directoryPath, lastException);
         }
 
         // Non-recursive delete: it succeeds only once every file and subfolder above has been

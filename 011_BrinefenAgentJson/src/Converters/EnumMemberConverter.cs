@@ -52,6 +52,11 @@ internal class EnumMemberConverter<T>(): JsonConverter<T>
                         return (T)field.GetValue(null)!;
                     }
                 }
+                // The ToString text that Write falls back to, for example "A, B" or "7".
+                if(Enum.TryParse<T>(str, out var parsed))
+                {
+                    return parsed;
+                }
             }
             if(str is null)
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
@@ -20,11 +21,9 @@ public class FlexibleStringConverter : JsonConverter<string?>
             case JsonTokenType.Number:
                 // Integers are tried first so they keep a plain form; decimal keeps exact digits
                 // before double is used for out-of-range values.
-                if (reader.TryGetInt32(out var intVal)) return intVal.ToString();
-                // decimal and double ToString use the current culture, so the separator may not be
-                // a dot.
-                if (reader.TryGetDecimal(out var decVal)) return decVal.ToString();
-                if (reader.TryGetDouble(out var dblVal)) return dblVal.ToString();
+                if (reader.TryGetInt32(out var intVal)) return intVal.ToString(CultureInfo.InvariantCulture);
+                if (reader.TryGetDecimal(out var decVal)) return decVal.ToString(CultureInfo.InvariantCulture);
+                if (reader.TryGetDouble(out var dblVal)) return dblVal.ToString(CultureInfo.InvariantCulture);
                 throw new JsonException("Number value is too large or invalid for string conversion.");
 
             case JsonTokenType.True:
