@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Json;
 using Brinefen.Agent.Api.Contracts;
 using Brinefen.Agent.Configuration.Models;
@@ -51,5 +52,14 @@ public class JsonWireTests
         Assert.Single(options.EventLogPolicies!.ToHashSet());
         Assert.Null(policy.ApplicationManagementPolicy.Schedule.Window);
         Assert.Equal("2", policy.ApplicationManagementPolicy.Schedule.Interval);
+    }
+
+    [Fact]
+    public void FractionalNumberReadIntoAStringKeepsItsDotUnderACommaCulture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try { Assert.Equal("1.5", JsonSerializer.Deserialize<string>("1.5", BrinefenJsonSerializerOptions.Create())); }
+        finally { CultureInfo.CurrentCulture = culture; }
     }
 }
