@@ -129,16 +129,16 @@ namespace Brinefen.Agent.Services.LogDumper.Services
             // whose size is an exact multiple of the chunk size costs one extra empty read.
             bool moreCharactersLeftToRead = logString.Length == logDumperConfig.ChunkSizeForLogDump;
             var (startTime, endTime, validBytesLength) = ParseLogContent(logString);
-            // Only a past day's file read to its end is sent whole, including any lines without a
-            // timestamp after the last stamped line.
+            // A past day's file read to its end is sent whole, including any lines without a
+            // timestamp after the last stamped line; so is a past day's chunk with no stamped line.
             var isDoneWithFile = !isToday && !moreCharactersLeftToRead;
-            if (isDoneWithFile)
+            if (isDoneWithFile || (!isToday && validBytesLength == 0))
             {
                 validBytesLength = logString.Length;
             }
 
-            // An empty chunk, or one with no recognised line, sends nothing. Past days' files are
-            // deleted at this point, so content without timestamps in them is dropped.
+            // An empty chunk, or today's chunk with no recognised line, sends nothing. A past day's
+            // file gets here only when read to its end, and is deleted.
             if (validBytesLength == 0)
             {
                 _logger.Information("No logs to send from {path}", filePath);
@@ -155,7 +155,7 @@ namespace Brinefen.Agent.Services.LogDumper.Services
 
             var contentToSend = logString.Substring(0, validBytesLength);
             // Falls back to the current time when the chunk has no parseable timestamp, which only
-            // happens for a fully read past-day file.
+            // happens for a past-day file.
             var timestamp = startTime ?? endTime ?? DateTime.Now;
             var filename = TrimTimestamp(filePath);
 
@@ -164,7 +164,7 @@ namespace Brinefen.Agent.Services.LogDumper.Services
                 await backendApi.SendLogDump(timestamp, filename, contentToSend, startTime, endTime, cancellationToken);
                 _logger.Information("Logs from {file} for date range {startTime} - {endTime} were successfully dumped", filePath, startTime, endTime);
             }
-            catch (Exception e)
+            catch (Exception e) when (e is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
             {
                 _logger.Warning(e, "Can't dump logs from file {file}", filePath);
                 // A failed send leaves the offset unchanged, so the same chunk is tried again on
