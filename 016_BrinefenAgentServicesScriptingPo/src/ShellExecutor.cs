@@ -59,11 +59,11 @@ public class ShellExecutor : IScriptExecutor
     {
         if (!string.IsNullOrWhiteSpace(runAsUser))
         {
-            _processService.ExecuteCommand("chown", runAsUser + " " + path, 10);
+            _processService.ExecuteCommand("chown", runAsUser + " \"" + path + "\"", 10);
         }
         // Mode 500 gives the owner read and execute and no one else any access, so the chown above
         // must run first or the logged-in user could not run the script.
-        _processService.ExecuteHiddenApp(_defaultMaxDuration, "chmod", "500 " + path);
+        _processService.ExecuteHiddenApp(_defaultMaxDuration, "chmod", "500 \"" + path + "\"");
         _logger.Information("Script file {path} made executable", path);
     }
 }

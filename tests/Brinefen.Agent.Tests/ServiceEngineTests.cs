@@ -5,9 +5,13 @@ using System.Text;
 using System.Text.Json;
 using Agent.Common.Services;
 using Brinefen.Agent.DataModels.Contracts.Monitoring;
+using Brinefen.Agent.DataModels.Contracts.Scripting;
 using Brinefen.Agent.DataModels.Interfaces.ActionQueue;
+using Brinefen.Agent.DataModels.Interfaces.Api;
 using Brinefen.Agent.DataModels.Interfaces.Monitoring;
+using Brinefen.Agent.DataModels.Interfaces.Scripting;
 using Brinefen.Agent.DataModels.Interfaces.SyncEngine;
+using Brinefen.Agent.Features.ActionQueue;
 using Brinefen.Agent.Features.Monitoring;
 using Brinefen.Agent.Features.Rtc.RealtimeChannel;
 using Brinefen.Agent.Features.SyncEngine;
@@ -54,6 +58,32 @@ public class ServiceEngineTests
         agent.Http.ShouldHaveCalled(Api + "device/action_queue").WithVerb(HttpMethod.Put).Times(2);
         agent.Http.ShouldHaveCalled(Api + "device/action_queue").WithRequestBody("*\"completed_action_id\":5*\"ExitCode\":0*").Times(1);
         Assert.Empty(Directory.GetFiles(Path.Combine(agent.Environment.DownloadPath, "scripts")));
+    }
+
+    [Fact]
+    public async Task ShellScriptInAFolderWithASpaceIsMadeExecutableAndRuns()
+    {
+        using var agent = new TestAgent();
+        var path = Path.Combine(Directory.CreateDirectory(Path.Combine(agent.Environment.Root, "my scripts")).FullName, "hi.sh");
+        File.WriteAllText(path, "#!/bin/sh\necho hello\n");
+        var shell = agent.Resolve<IEnumerable<IScriptExecutor>>().Single(e => e.Type == ScriptType.Bash);
+
+        var result = await shell.ExecuteAsync(new ScriptExecutionArgs { Path = path, AsUser = RunAsOption.System });
+
+        Assert.Equal((0, "hello"), (result.ExitCode, result.ToAllOutput().Trim()));
+    }
+
+    [Fact]
+    public async Task CancellationDuringAnActionEndsTheQueueWithoutRetrying()
+    {
+        using var agent = new TestAgent();
+        agent.Http.ForCallsTo("*/device_api/device/action_queue").RespondWith("""{"id":9,"name":"Reboot","parameters":{}}""");
+        using var cts = new CancellationTokenSource();
+        var handler = new CancellingHandler(cts);
+        var engine = new ActionQueueEngine(Serilog.Log.Logger, agent.Resolve<IJalmetecApi>(), [handler]);
+
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => engine.InvokeAsync(cts.Token));
+        Assert.Equal(1, handler.Calls);
     }
 
     [Fact]
@@ -180,6 +210,21 @@ public class ServiceEngineTests
         await agent.Resolve<AlertStorage>().InitAsync();
         await agent.Resolve<AlertingEngine>().InitAsync();
         return agent.Resolve<IAlertStream>();
+    }
+
+    /// <summary>Cancels the queue's token while it handles the action, as a stop during an action does.</summary>
+    private sealed class CancellingHandler(CancellationTokenSource cts) : IActionHandler
+    {
+        public int Calls { get; private set; }
+        public ActionQueueEventName ActionName => ActionQueueEventName.Reboot;
+
+        public Task<object> HandleAsync(IActionQueueEvent message, CancellationToken cancellationToken = default)
+        {
+            Calls++;
+            cts.Cancel();
+            cancellationToken.ThrowIfCancellationRequested();
+            return Task.FromResult<object>(null!);
+        }
     }
 
     private static AlertEvent Alert(string key, bool active)

@@ -89,7 +89,7 @@ public class ActionQueueEngine : IActionQueueEngine
                 // 1. do work
                 object result = await handler.HandleAsync(actionEvent, cancellationToken).ConfigureAwait(false);
                 // A throw from the handler or from the follow-up fetch is caught below, and the
-                // whole attempt is run again, including the handler.
+                // whole attempt is run again, including the handler; a cancellation is passed on.
                 _logger.Information("Action queue handler {name} with id {id} result: {@result}", actionEvent.Name,
                     actionEvent.Id, result);
 
@@ -97,7 +97,7 @@ public class ActionQueueEngine : IActionQueueEngine
                 return await _api.GetActionQueueRequestAsync(actionEvent.Id, result, cancellationToken)
                     .ConfigureAwait(false);
             }
-            catch (Exception ex)
+            catch (Exception ex) when (ex is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
             {
                 // The last attempt is logged as an error. Earlier attempts are logged as warnings
                 // and then retried at once, with no delay.
