@@ -466,12 +466,9 @@ public class HardwareInformationCollector : IHardwareInformationCollector
     {
         try
         {
-            int tickCount = Environment.TickCount;
-            // Environment.TickCount is a signed 32-bit millisecond count that turns negative after
-            // about 24.9 days. Casting a negative value to uint recovers the real count up to
-            // about 49.7 days, after which it wraps to zero again. For example, -2147483648
-            // becomes 2147483648 ms, about 24.9 days.
-            return TimeSpan.FromMilliseconds(tickCount < 0 ? (uint)tickCount : tickCount);
+            // Environment.TickCount64 is a 64-bit millisecond count, so it does not wrap.
+            long tickCount = Environment.TickCount64;
+            return TimeSpan.FromMilliseconds(tickCount);
         }
         catch (Exception ex)
         {
@@ -490,8 +487,7 @@ public class HardwareInformationCollector : IHardwareInformationCollector
         {
             var uptime = GetSystemUptime();
             // Boot time is derived from uptime, so it is only as accurate as GetSystemUptime. It
-            // shifts by the uptime wrap after about 49.7 days, and it is reported in local time
-            // rather than UTC.
+            // is reported in local time rather than UTC.
             return DateTime.Now - uptime;
         }
         catch (Exception ex)
