@@ -379,6 +379,7 @@ public class PhoenixChannel : IPhoenixChannel
         catch (Exception ex)
         {
             // Any send failure counts as a lost connection.
+            _replyHandlers.TryRemove(envelope.Ref ?? string.Empty, out _);
             OnDisconnected();
             _logger.Warning(ex, "Failed to send message to websocket {url}", _configurator.Uri);
             return null;
@@ -535,9 +536,8 @@ public class PhoenixChannel : IPhoenixChannel
     /// </summary>
     private void OnDisconnected()
     {
-        if (_onDisconnectedRaised || _disposed) return;
+        if (_disposed || Interlocked.Exchange(ref _onDisconnectedRaised, true)) return;
         _logger.Warning("Phoenix channel {channelName} has been disconnected. Is Disconnected raised: {raised}", _configurator.Uri, _onDisconnectedRaised);
-        _onDisconnectedRaised = true;
         _isConnected = false;
 
         _configurator.OnDisconnected.SafeInvoke("");
