@@ -127,10 +127,11 @@ namespace Brinefen.Agent.Processes.Posix
             // becomes an empty quoted string.
             string quotedUser = "\"" + userName?.Replace("\"", string.Empty) + "\"";
 
-            // The "--" stops sudo from reading the command or its arguments as its own options.
+            // The "--" stops sudo from reading the command or its arguments as its own options. The
+            // command is quoted, so a path with a space stays one argument.
             string sudoArgs = string.IsNullOrEmpty(arguments)
-                ? $"-u {quotedUser} -- {command}"
-                : $"-u {quotedUser} -- {command} {arguments}";
+                ? $"-u {quotedUser} -- \"{command}\""
+                : $"-u {quotedUser} -- \"{command}\" {arguments}";
 
             return ExecuteHiddenApp(TimeSpan.FromSeconds(timeoutSeconds), "/usr/bin/sudo", sudoArgs, false, LocaleEnv);
         }

@@ -61,7 +61,7 @@ namespace Brinefen.Agent.Services.Snmp
                 Logger.Error(ex, "SNMP v3 exception");
                 return new SnmpGetResult(SnmpDeviceStatus.SnmpError);
             }
-            catch (System.Exception ex)
+            catch (System.Exception ex) when (ex is not System.OperationCanceledException)
             {
                 Logger.Error(ex, "Unhandled exception during SNMP v3 Get");
                 return new SnmpGetResult(SnmpDeviceStatus.SnmpError);

@@ -4,6 +4,7 @@ using Brinefen.Agent.DataModels.Interfaces.SystemInformation;
 using Brinefen.Agent.DataModels.Interfaces.SystemInformation.Contracts;
 using Brinefen.Agent.Extensions.System;
 using Brinefen.Agent.Services.SystemInformation.Contracts;
+using System.Globalization;
 using System.Runtime.InteropServices;
 
 namespace Brinefen.Agent.Services.SystemInformation;
@@ -221,9 +222,9 @@ public class HardwareInformationCollector : IHardwareInformationCollector
             await Task.Run(() => _hardwareInfo.RefreshBIOSList());
 
             var biosInfo = _hardwareInfo.BiosList?.FirstOrDefault();
-            // The release date is parsed with the current culture. Unparseable or missing dates
-            // return null.
-            if (DateTime.TryParse(biosInfo?.ReleaseDate, out var releaseDate))
+            // The release date is parsed with the invariant culture, so a month-first date reads
+            // the same under any culture. Unparseable or missing dates return null.
+            if (DateTime.TryParse(biosInfo?.ReleaseDate, CultureInfo.InvariantCulture, out var releaseDate))
             {
                 return releaseDate.ToIso8601(false);
             }
