@@ -74,9 +74,9 @@ public class AptPackageManager(IPosixProcessService posixProcessService, IComman
             { "DEBIAN_FRONTEND", "noninteractive" }
         };
 
-        // DEBIAN_FRONTEND=noninteractive stops debconf from prompting. With -y,
-        // --force-confdef and --force-confold, nothing waits for a terminal, which would otherwise hold the call until
-        // the one-hour limit.
+        // DEBIAN_FRONTEND=noninteractive stops debconf from prompting. With -y, --force-confdef
+        // and --force-confold, nothing waits for a terminal, which would otherwise hold the call
+        // until the one-hour limit.
         var result = await PosixProcessService.ExecuteCommandAsync(Name, $"install -y -o Dpkg::Options::=--force-confdef -o Dpkg::Options::=--force-confold {packageName}", environmentVariables: envVars, timeoutSeconds: InstallTimeoutSeconds, ct: ct);
 
         if (!result.IsSuccessful())
