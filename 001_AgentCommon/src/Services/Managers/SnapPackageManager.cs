@@ -88,7 +88,7 @@ public partial class SnapPackageManager(
 
             return await ParsePackagesFromLinesAsync(packageLines, cancellationToken);
         }
-        catch (Exception ex)
+        catch (Exception ex) when (ex is not OperationCanceledException)
         {
             Logger.Debug(ex, "Failed to retrieve packages via snap, returning empty array");
             return [];
