@@ -9,7 +9,7 @@ public static class Api
 {
     public static void MapBackend(this WebApplication app, Store store, string optionsPath)
     {
-        // ---- device API (002 JalmetecApi, device parts of 002 RentabexTenantApi) ----
+        // ---- device API (JalmetecApi, device parts of RentabexTenantApi) ----
 
         app.MapGet("/device_api/sync_device", (HttpContext ctx) =>
         {
@@ -63,7 +63,7 @@ public static class Api
             return Results.Text(next.ToJsonString(), "application/json");
         });
 
-        // ---- tenant API (002 RentabexTenantApi), on the shop's host over TLS ----
+        // ---- tenant API (RentabexTenantApi), on the shop's host over TLS ----
 
         const string T = "/api/brinefen_device";
         app.MapPost(T + "/tickets", (HttpContext ctx) =>
@@ -85,7 +85,7 @@ public static class Api
         app.MapPost(T + "/remote_access/log_event", (HttpContext ctx) => Keep(store, "remote_access_events", ctx));
         app.MapPut(T + "/agent_public_key", (HttpContext ctx) => Keep(store, "public_keys", ctx));
 
-        // ---- admin API (002 RentabexAdminApi): one policy id per (customer, folder) ----
+        // ---- admin API (RentabexAdminApi): one policy id per (customer, folder) ----
 
         app.MapGet(T + "/installers/policy_id.json", (HttpContext ctx) =>
         {
@@ -93,7 +93,7 @@ public static class Api
             return Results.Json(new { policy_id = id });
         });
 
-        // ---- file pusher (009 FilePusher): multipart field "fileUpload"; the answer's url is served below ----
+        // ---- file pusher (FilePusher): multipart field "fileUpload"; the answer's url is served below ----
 
         app.MapPost("/upload/{apiKey?}", async (HttpContext ctx) =>
         {
@@ -112,11 +112,11 @@ public static class Api
             return Results.Json(new { url, size = ms.Length, type, filename = name });
         });
 
-        // Also where RunScript's required_files can point (009 FileDownloader reads Content-Disposition).
+        // Also where RunScript's required_files can point (FileDownloader reads Content-Disposition).
         app.MapGet("/files/{id:long}/{name}", (long id) =>
             store.GetFile(id) is { } f ? Results.File(f.Data, f.Type, f.Name) : Results.NotFound());
 
-        // ---- log dumper (015 LogDumperBackendApiService): POSTs to LogDumperUrl as is ----
+        // ---- log dumper (LogDumperBackendApiService): POSTs to LogDumperUrl as is ----
 
         app.MapPost("/log_dump", (HttpContext ctx) => Keep(store, "log_dumps", ctx));
     }

@@ -1,5 +1,5 @@
 // Stand-in for the agent's backend servers, for running the agent on this machine; not the real service.
-// The realtime socket at {FreebirdUrl}/websocket?token=<device uuid>, speaking what 014 PhoenixChannel speaks:
+// The realtime socket at {FreebirdUrl}/websocket?token=<device uuid>, speaking what PhoenixChannel speaks:
 // Phoenix v1 JSON objects {"topic","event","payload","ref"}. Answers phx_join, phx_leave, heartbeat and every other
 // frame that carries a ref with {"status":"ok","response":{}}; pushes events to joined "device:<uuid>" topics.
 using System.Net.WebSockets;

@@ -1,4 +1,4 @@
-// Stand-in for the Hardware.Info library: a small replacement of the members part 019 calls, reading Linux's /proc and /sys. Written for this project.
+// Stand-in for the Hardware.Info library: a small replacement of the members Brinefen.Agent.Services.SystemInformation calls, reading Linux's /proc and /sys. Written for this project.
 // This file: memory modules (SMBIOS type 17 from /sys/firmware/dmi/entries), graphics devices (PCI class 0x03,
 // /sys/class/drm) and network adapters (System.Net.NetworkInformation plus /sys/class/net, /proc/net/route).
 using System.Buffers.Binary;

@@ -1,4 +1,4 @@
-// Stand-in for the Hardware.Info library: a small replacement of the members part 019 calls, reading Linux's /proc and /sys. Written for this project.
+// Stand-in for the Hardware.Info library: a small replacement of the members Brinefen.Agent.Services.SystemInformation calls, reading Linux's /proc and /sys. Written for this project.
 // This file: drives (/sys/block, without loop/ram/zram/dm/md and other virtual devices), their partitions,
 // and the volumes mounted on them (/proc/self/mountinfo, else /proc/mounts; sizes from statvfs via DriveInfo).
 namespace Hardware.Info;

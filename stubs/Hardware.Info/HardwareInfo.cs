@@ -1,4 +1,4 @@
-// Stand-in for the Hardware.Info library: a small replacement of the members part 019 calls, reading Linux's /proc and /sys. Written for this project.
+// Stand-in for the Hardware.Info library: a small replacement of the members Brinefen.Agent.Services.SystemInformation calls, reading Linux's /proc and /sys. Written for this project.
 // This file: the HardwareInfo class, with the machine-wide parts (system, board, BIOS, memory total, CPUs, OS)
 // and the small file helpers. Nothing throws when a file is missing: missing values become "" or 0.
 using System.Diagnostics;

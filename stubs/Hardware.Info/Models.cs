@@ -1,4 +1,4 @@
-// Stand-in for the Hardware.Info library: a small replacement of the members part 019 calls, reading Linux's /proc and /sys. Written for this project.
+// Stand-in for the Hardware.Info library: a small replacement of the members Brinefen.Agent.Services.SystemInformation calls, reading Linux's /proc and /sys. Written for this project.
 // This file: the IHardwareInfo interface and the data classes it hands out.
 using System.Net;
 
@@ -104,8 +104,8 @@ public class OS
     public string VersionString { get; set; } = "";
 }
 
-/// <summary>DHCPServer is IPAddress.None when no DHCP server is known (019 compares it with
-/// IPAddress.None and would fail on null).</summary>
+/// <summary>DHCPServer is IPAddress.None when no DHCP server is known (the system information
+/// collector compares it with IPAddress.None and would fail on null).</summary>
 public class NetworkAdapter
 {
     public string Name { get; set; } = "";

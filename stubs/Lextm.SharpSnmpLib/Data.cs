@@ -1,4 +1,4 @@
-// Stand-in for Lextm.SharpSnmpLib: a small replacement of the members part 017 calls, written for this project.
+// Stand-in for Lextm.SharpSnmpLib: a small replacement of the members Brinefen.Agent.Services.Snmp calls, written for this project.
 // This file: the SNMP value types, the enums, and BER (ITU-T X.690) encoding and decoding of
 // the SMI types of RFC 2578 / RFC 3416.
 

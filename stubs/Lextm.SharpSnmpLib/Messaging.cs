@@ -1,4 +1,4 @@
-// Stand-in for Lextm.SharpSnmpLib: a small replacement of the members part 017 calls, written for this project.
+// Stand-in for Lextm.SharpSnmpLib: a small replacement of the members Brinefen.Agent.Services.Snmp calls, written for this project.
 // This file: messages (community-based v1/v2c per RFC 1157 / RFC 3416, v3 per RFC 3412 with USM
 // per RFC 3414), engine discovery, and the GET exchange over UDP.
 

@@ -1,4 +1,4 @@
-// Stand-in for Lextm.SharpSnmpLib: a small replacement of the members part 017 calls, written for this project.
+// Stand-in for Lextm.SharpSnmpLib: a small replacement of the members Brinefen.Agent.Services.Snmp calls, written for this project.
 // This file: the SNMPv3 User-based Security Model providers. Key derivation and localization per
 // RFC 3414 (A.2), HMAC-MD5-96 / HMAC-SHA-96 (RFC 3414), HMAC-SHA-256-192 (RFC 7860), DES-CBC privacy
 // (RFC 3414 8.1) and AES-CFB128 privacy (RFC 3826), using System.Security.Cryptography.
