@@ -22,10 +22,7 @@ public class AlertStorage : IAlertStorage, ICanInitAsync, IAsyncDisposable
     {
         _logger = logger;
         _fileSystem = fileSystem;
-        // The cast throws InvalidCastException if the environment does not also implement
-        // ISettingsPathEnvironment.
-        var settingsPath = ((ISettingsPathEnvironment)environment).SettingsPath;
-        _alertsStoragePath = Path.Combine(settingsPath, "alerts.json");
+        _alertsStoragePath = Path.Combine(environment.SettingsPath, "alerts.json");
     }
     
     public bool IsAlertRaised(IAlertEvent alertEvent)
