@@ -14,11 +14,11 @@ namespace Agent.Common.Services;
 public class AlertStorage : IAlertStorage, ICanInitAsync, IAsyncDisposable
 {
     private readonly string _alertsStoragePath;
-    private readonly Brinefen.Agent.DataModels.Interfaces.IO.IFileSystemTools _fileSystem;
+    private readonly IFileSystemTools _fileSystem;
     private readonly ILogger _logger;
     private Dictionary<string, bool> _raisedByKey = new();
     
-    public AlertStorage(ILogger logger, IEnvironment environment, Brinefen.Agent.DataModels.Interfaces.IO.IFileSystemTools fileSystem)
+    public AlertStorage(ILogger logger, IEnvironment environment, IFileSystemTools fileSystem)
     {
         _logger = logger;
         _fileSystem = fileSystem;
