@@ -87,7 +87,7 @@ public class SyncService(
     private Task Step(string name, Func<Task> step) => Step(name, async () =>
     {
         await step();
-        return (IResult)Result.Success();
+        return Result.Success();
     });
 
     private async Task Step(string name, Func<Task<IResult>> step)
