@@ -33,7 +33,7 @@ public abstract class DpkgPackageManager(IPosixProcessService posixProcessServic
         using var _ = LogScope.Push(GetType().Name);
         Logger.Debug("Retrieving installed packages via dpkg-query");
         // Use dpkg-query to list ALL installed packages (without filtering) to get metadata
-        var result = await PosixProcessService.ExecuteCommandAsync("dpkg-query", "-W -f=\"Package: ${Package}||Version: ${Version}||Source: ${Source}\n\"", timeoutSeconds: 60, ct: ct);
+        var result = await PosixProcessService.ExecuteCommandAsync("dpkg-query", $"-W -f=\"{DpkgQueryFormat}\"", timeoutSeconds: 60, ct: ct);
 
         // On failure the call logs and returns an empty array rather than throwing, so callers
         // cannot tell a failure from having no packages.
@@ -98,7 +98,7 @@ public abstract class DpkgPackageManager(IPosixProcessService posixProcessServic
         // Use dpkg-query to get package information
         var packageList = string.Join(" ", validPackageNames);
         // All names go into a single dpkg-query call, separated by spaces.
-        var result = await PosixProcessService.ExecuteCommandAsync("dpkg-query", "-W -f=\"Package: ${Package}||Version: ${Version}||Source: ${Source}\n\" " + packageList, timeoutSeconds: 60, ct: cancellationToken);
+        var result = await PosixProcessService.ExecuteCommandAsync("dpkg-query", $"-W -f=\"{DpkgQueryFormat}\" " + packageList, timeoutSeconds: 60, ct: cancellationToken);
 
         // dpkg-query returns non-zero when any requested name is unknown, but still prints the
         // packages that were found, so the output is parsed either way.

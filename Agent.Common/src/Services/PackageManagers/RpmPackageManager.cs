@@ -36,7 +36,7 @@ public abstract class RpmPackageManager(IPosixProcessService posixProcessService
 
         // The query format reaches rpm as one argument with literal pipes; an escaped newline ends
         // each record so output splits one package per line.
-        var result = await _posixProcessService.ExecuteCommandAsync("rpm", "-qa --qf %{NAME}|%{VERSION}-%{RELEASE}|%{VENDOR}|%{INSTALLTIME}\n", ct: ct);
+        var result = await _posixProcessService.ExecuteCommandAsync("rpm", $"-qa --qf {RpmQueryFormat}", ct: ct);
 
         if (!result.IsSuccessful())
         {
@@ -68,9 +68,7 @@ public abstract class RpmPackageManager(IPosixProcessService posixProcessService
         Logger.Debug("Retrieving package information for {Count} packages via rpm", validPackages.Length);
 
         var packagesArg = string.Join(" ", validPackages);
-        // Doubled braces are interpolated-string escapes and produce the same %{NAME} format as
-        // the full listing.
-        var result = await _posixProcessService.ExecuteCommandAsync("rpm", $"-q --qf %{{NAME}}|%{{VERSION}}-%{{RELEASE}}|%{{VENDOR}}|%{{INSTALLTIME}}\n {packagesArg}", ct: cancellationToken);
+        var result = await _posixProcessService.ExecuteCommandAsync("rpm", $"-q --qf {RpmQueryFormat} {packagesArg}", ct: cancellationToken);
 
         // rpm -q exits non-zero if any named package is missing, but still prints the records of
         // the installed ones, so the output is parsed either way.
