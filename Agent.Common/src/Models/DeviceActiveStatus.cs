@@ -20,10 +20,10 @@ public class DeviceActiveStatus : IDeviceActiveStatus
     /// <summary>
     /// Null means the state is unknown, as opposed to false.
     /// </summary>
-    public DeviceActiveStatus(bool? active, bool? uninstall)
+    public DeviceActiveStatus(bool? active, bool? uninstalled)
     {
         Active = active;
-        Uninstalled = uninstall;
+        Uninstalled = uninstalled;
     }
 
     /// <summary>
