@@ -83,11 +83,11 @@ public class EndpointConfigService : ConfigServiceBase<EndpointConfig>, IEndpoin
     /// </summary>
     protected override void CreateConfig()
     {
-        var avaloniaAppFolder = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)
-                                ?? AppContext.BaseDirectory;
+        var appFolder = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)
+                        ?? AppContext.BaseDirectory;
 
-        avaloniaAppFolder = System.IO.Path.Combine(avaloniaAppFolder, ConfigFileName);
-        var filePath = avaloniaAppFolder;
+        appFolder = System.IO.Path.Combine(appFolder, ConfigFileName);
+        var filePath = appFolder;
         if (!FileSystemTools.IsFileExists(filePath))
         {
             Logger.Warning("{loggerPrefix}Can't find endpoints.json at {path}", LoggerPrefix, filePath);
