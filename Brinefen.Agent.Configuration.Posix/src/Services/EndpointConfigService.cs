@@ -86,8 +86,7 @@ public class EndpointConfigService : ConfigServiceBase<EndpointConfig>, IEndpoin
         var appFolder = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)
                         ?? AppContext.BaseDirectory;
 
-        appFolder = System.IO.Path.Combine(appFolder, ConfigFileName);
-        var filePath = appFolder;
+        var filePath = System.IO.Path.Combine(appFolder, ConfigFileName);
         if (!FileSystemTools.IsFileExists(filePath))
         {
             Logger.Warning("{loggerPrefix}Can't find endpoints.json at {path}", LoggerPrefix, filePath);
