@@ -41,25 +41,11 @@ public class StorageService : ConfigServiceBase<DeviceOptions>, IStorageService
 
 
 
-    public IRemoteApplication[]? RemoteApplications
-    {
-        get
-        {
-            var remoteApplications = Payload?.RemoteApplications;
-            return remoteApplications;
-        }
-    }
+    public IRemoteApplication[]? RemoteApplications => Payload?.RemoteApplications;
 
 
 
-    public IPingCheck[]? PingChecks
-    {
-        get
-        {
-            var pingChecks = Payload?.PingChecks;
-            return pingChecks;
-        }
-    }
+    public IPingCheck[]? PingChecks => Payload?.PingChecks;
 
 
 
