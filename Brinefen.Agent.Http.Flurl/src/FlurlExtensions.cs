@@ -21,7 +21,7 @@ public static class FlurlExtensions
 
 	public static IFlurlRequest WithLogging(this string url)
 	{
-		return WithLogging(new FlurlRequest((Url)url));
+		return WithLogging(new FlurlRequest(url));
 	}
 
 	public static IFlurlRequest WithLogging(this Url url)
@@ -31,7 +31,7 @@ public static class FlurlExtensions
 
 	public static IFlurlRequest WithLogging(this Uri uri)
 	{
-		return WithLogging(new FlurlRequest((Url)uri));
+		return WithLogging(new FlurlRequest(uri));
 	}
 
 	public static IFlurlRequest WithLogging(this IFlurlRequest request)
