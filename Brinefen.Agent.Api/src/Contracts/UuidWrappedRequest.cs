@@ -1,6 +1,6 @@
-    using System.Runtime.Serialization;
+using System.Runtime.Serialization;
 
-    namespace Brinefen.Agent.Api.Contracts;
+namespace Brinefen.Agent.Api.Contracts;
 
     /// <summary>
     /// Base for requests that carry only a "uuid" plus their own fields; the value defaults to
