@@ -15,7 +15,7 @@ public class SleepAwareTimerBuilder
     /// <summary>
     /// Wraps the parameterless callback so it fits TimerCallback; the state passed in is ignored.
     /// </summary>
-    public SleepAwareTimerBuilder Add(int priority, TimeSpan timerPeriod, TimerCallback0 callback)
+    public SleepAwareTimerBuilder Add(int priority, TimeSpan timerPeriod, ParameterlessTimerCallback callback)
     {
         _callbacks.Add(new SleepAwareTimer.Callback(priority, timerPeriod, null, _ =>
         {

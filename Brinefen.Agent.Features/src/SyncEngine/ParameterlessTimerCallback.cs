@@ -5,4 +5,4 @@ namespace Brinefen.Agent.Features.SyncEngine;
 /// <summary>
 /// Callback with no arguments, used by timer code in the sync engine.
 /// </summary>
-public delegate void TimerCallback0();
+public delegate void ParameterlessTimerCallback();
