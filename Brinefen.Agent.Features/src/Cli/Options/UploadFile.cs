@@ -27,8 +27,8 @@ public class UploadFile : OptionsBase
     {
         // The whole option object is sent as the payload, so the service reads FilePath from this
         // instance's serialized form.
-        CliResult request = await pipeClient.SendMessageAndWaitResponse<CliResult>(CliMessageTypes.UploadFile, this)
+        CliResult response = await pipeClient.SendMessageAndWaitResponse<CliResult>(CliMessageTypes.UploadFile, this)
             .ConfigureAwait(false);
-        LogResult(Verb, request);
+        LogResult(Verb, response);
     }
 }
