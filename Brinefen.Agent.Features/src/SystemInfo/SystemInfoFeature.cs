@@ -53,10 +53,10 @@ namespace Brinefen.Agent.Features.SystemInfo
                 await Task.WhenAll(hardwareTask, softwareTask, osTask).ConfigureAwait(false);
 
                 var software = await softwareTask.ConfigureAwait(false);
-                var net = await hardwareTask.ConfigureAwait(false);
+                var hardware = await hardwareTask.ConfigureAwait(false);
 
                 var osInfo = await osTask.ConfigureAwait(false);
-                var payload = await ComposeSystemInformationAsync(net, software, osInfo).ConfigureAwait(false);
+                var payload = await ComposeSystemInformationAsync(hardware, software, osInfo).ConfigureAwait(false);
 
                 return await _api.SendSystemInformationAsync(payload, software.AppInfo, software.AllUpdates,
                     cancellationToken).ConfigureAwait(false);
@@ -114,21 +114,21 @@ namespace Brinefen.Agent.Features.SystemInfo
             IInstalledApplicationInfo[] AppInfo,
             IUpdatesInformation AllUpdates,
             IInstallDatesInfo Dates,
-            bool ChangedMachine)> CollectSoftwareInformationAsync()
+            bool PendingReboot)> CollectSoftwareInformationAsync()
         {
             var av = await _swCollector.GetAntivirusInfoAsync().ConfigureAwait(false);
             var apps = await _swCollector.GetInstalledApplicationsAsync().ConfigureAwait(false);
             var updates = await _swCollector.GetUpdatesInfoAsync().ConfigureAwait(false);
             var dates = await _swCollector.GetInstallDatesAsync().ConfigureAwait(false);
-            var changed = await _osCollector.GetPendingRebootAsync().ConfigureAwait(false);
+            var pendingReboot = await _osCollector.GetPendingRebootAsync().ConfigureAwait(false);
 
-            return (av, apps, updates, dates, changed);
+            return (av, apps, updates, dates, pendingReboot);
         }
 
         /// <summary>
         /// The domain and last boot time are gathered but not copied into the payload.
         /// </summary>
-        private async Task<(string Domain, DateTime? BootDate, int? AssetZone, string LastUser)> CollectOsInformationAsync()
+        private async Task<(string Domain, DateTime? BootDate, int? AssetTimeZone, string LastUser)> CollectOsInformationAsync()
         {
             var domain = await _osCollector.GetDomainAsync().ConfigureAwait(false);
             var lastBoot = await _osCollector.GetLastBootTimeAsync().ConfigureAwait(false);
@@ -147,7 +147,7 @@ namespace Brinefen.Agent.Features.SystemInfo
                 string BiosRelease, bool IsVirtual, IMotherboardInfo[] Mb, ICpuInfo[] Cpu, IRamInfo[] Ram, IHddInfo[] Hdd,
                 IVideoInfo[] Video, INetworkAdapterInfo[] Nics, IComputerInfo Computer, IOperatingSystemInfo Os) hardware,
             (IAntivirusInfo[] av, IInstalledApplicationInfo[] apps, IUpdatesInformation updates,
-                IInstallDatesInfo dates, bool changed) software,
+                IInstallDatesInfo dates, bool pendingReboot) software,
             (string domain, DateTime? lastBoot, int? tz, string lastUser) os)
         {
             // RamTotal rounds up to whole gigabytes, e.g. 15.6 becomes 16, and a missing value
@@ -169,7 +169,7 @@ namespace Brinefen.Agent.Features.SystemInfo
                 NetworkAdapters = hardware.Nics,
                 Antiviruses = software.av,
                 InstallDates = software.dates,
-                RebootRequired = software.changed,
+                RebootRequired = software.pendingReboot,
                 OperatingSystem = hardware.Os,
                 LastUser = os.lastUser,
                 AssetTimeZone = os.tz
