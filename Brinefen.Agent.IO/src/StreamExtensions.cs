@@ -34,12 +34,12 @@ public static class StreamExtensions
     
     public static byte[] ReadAllBytes(this Stream stream)
     {
-        using (var remoteMemoryStream = new MemoryStream())
+        using (var memoryStream = new MemoryStream())
         {
             // Copies from the stream's current position, not from its start; a stream already read
             // to the end gives an empty array.
-            stream.CopyTo(remoteMemoryStream);
-            return remoteMemoryStream.ToArray();
+            stream.CopyTo(memoryStream);
+            return memoryStream.ToArray();
         }
     }
 
