@@ -29,7 +29,7 @@ public class FileSystemTools : IFileSystemTools
     /// </summary>
     public void DeleteDirectory(string directoryPath)
     {
-        var actions = 0;
+        var currentTry = 0;
         do
         {
             try
@@ -45,8 +45,8 @@ public class FileSystemTools : IFileSystemTools
             }
 
             Thread.Sleep(50);
-            actions++;
-        } while (actions < 10);
+            currentTry++;
+        } while (currentTry < 10);
 
         // This last attempt lets the real failure surface instead of silently giving up.
         DeleteDirectoryInternal(directoryPath);
