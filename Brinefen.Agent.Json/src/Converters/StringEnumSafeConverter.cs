@@ -21,7 +21,7 @@ public class StringEnumSafeConverter : JsonConverterFactory
         return underlying?.IsEnum == true;
     }
 
-    public override System.Text.Json.Serialization.JsonConverter CreateConverter(
+    public override JsonConverter CreateConverter(
         Type typeToConvert, JsonSerializerOptions options
     )
     {
@@ -30,11 +30,11 @@ public class StringEnumSafeConverter : JsonConverterFactory
         if (underlying is not null)
         {
             var converterType = typeof(NullableStringEnumSafeConverterImpl<>).MakeGenericType(underlying);
-            return (System.Text.Json.Serialization.JsonConverter)Activator.CreateInstance(converterType)!;
+            return (JsonConverter)Activator.CreateInstance(converterType)!;
         }
 
         var nonNullableType = typeof(NonNullableStringEnumSafeConverterImpl<>).MakeGenericType(typeToConvert);
-        return (System.Text.Json.Serialization.JsonConverter)Activator.CreateInstance(nonNullableType)!;
+        return (JsonConverter)Activator.CreateInstance(nonNullableType)!;
     }
 }
 
