@@ -36,9 +36,8 @@ public class CommunicationMessageAwaitManager<TMessageType> where TMessageType :
             return false;
         }
         communicationMessageAwaiter.Release(message);
-        CommunicationMessageAwaiter<TMessageType> communicationMessageAwaiter2;
         // The entry is removed only on release; an awaiter that timed out stays in the dictionary.
-        _awaiters.TryRemove(message.MessageId, out communicationMessageAwaiter2);
+        _awaiters.TryRemove(message.MessageId, out _);
         return true;
     }
 }
