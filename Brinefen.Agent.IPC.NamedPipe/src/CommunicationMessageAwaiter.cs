@@ -18,15 +18,14 @@ public class CommunicationMessageAwaiter<TMessageType> where TMessageType : Enum
     /// <summary>
     /// Timeout used when the caller passes no value.
     /// </summary>
-    private readonly TimeSpan _fromSeconds = TimeSpan.FromSeconds(10);
+    private readonly TimeSpan _defaultTimeout = TimeSpan.FromSeconds(10);
 
     private readonly TaskCompletionSource<MessageBase<TMessageType>> response =
         new TaskCompletionSource<MessageBase<TMessageType>>();
 
     public CommunicationMessageAwaiter(Guid messageId, TimeSpan? awaiterTimeout = default(TimeSpan?))
     {
-        TimeSpan? tst = awaiterTimeout;
-        _awaiterTimeout = (tst.HasValue ? tst.GetValueOrDefault() : _fromSeconds);
+        _awaiterTimeout = awaiterTimeout ?? _defaultTimeout;
         _messageId = messageId;
     }
 
