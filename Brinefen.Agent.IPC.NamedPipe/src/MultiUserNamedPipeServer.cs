@@ -58,7 +58,7 @@ public class MultiUserNamedPipeServer<TMessageType> : IConnection<TMessageType> 
     {
         foreach (NamedPipeServer<TMessageType> pipe in _namedPipes.Values.Where(p => p.IsConnected))
         {
-            await Brinefen.Agent.Extensions.System.ActionExtensions.SafeInvokeAsync(async delegate
+            await ActionExtensions.SafeInvokeAsync(async delegate
             {
                 await pipe.SendMessage(message);
             });
@@ -69,7 +69,7 @@ public class MultiUserNamedPipeServer<TMessageType> : IConnection<TMessageType> 
     {
         foreach (NamedPipeServer<TMessageType> pipe in _namedPipes.Values.Where(p => p.IsConnected))
         {
-            await Brinefen.Agent.Extensions.System.ActionExtensions.SafeInvokeAsync(async delegate
+            await ActionExtensions.SafeInvokeAsync(async delegate
             {
                 await pipe.SendMessage(type, payload, answerTo);
             });
@@ -115,7 +115,7 @@ public class MultiUserNamedPipeServer<TMessageType> : IConnection<TMessageType> 
         // Stays 0 when the sender is not found, which then gives the "not found" warning unless a
         // user has id 0.
         int userIdToRemove = 0;
-        Brinefen.Agent.Extensions.System.ActionExtensions.SafeInvoke(delegate
+        ActionExtensions.SafeInvoke(delegate
         {
             NamedPipeServer<TMessageType> namedPipeServer = s as NamedPipeServer<TMessageType>;
             if (namedPipeServer != null)
