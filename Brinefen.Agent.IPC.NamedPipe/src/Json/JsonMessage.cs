@@ -27,7 +27,7 @@ public class JsonMessage<TType> : MessageBase<TType> where TType : Enum
         // Serializes with the runtime type so that derived-type properties are kept; a null
         // payload is sent as an empty body.
         byte[] contentBytes = payload is null ? []
-            : Encoding.UTF8.GetBytes(System.Text.Json.JsonSerializer.Serialize(payload, payload.GetType(), BrinefenJsonSerializerOptions.Create(false, true)));
+            : Encoding.UTF8.GetBytes(JsonSerializer.Serialize(payload, payload.GetType(), BrinefenJsonSerializerOptions.Create(false, true)));
         MessageHeader header = new MessageHeader
         {
             Guid = answerTo ?? Guid.NewGuid(),
