@@ -222,7 +222,7 @@ public sealed class SnmpService : SnmpPolicyRoot.Snmp.ISnmpService
     {
         var now = DateTime.UtcNow;
 
-        // Step 1: Resolve host name to IP address
+        // Resolve host name to IP address
         var hostInfo = await ResolveHostAsync(device.Policy.Uri);
         if (hostInfo == null)
         {
@@ -231,7 +231,7 @@ public sealed class SnmpService : SnmpPolicyRoot.Snmp.ISnmpService
             return;
         }
 
-        // Step 2: Get monitored OIDs
+        // Get monitored OIDs
         var (host, port) = hostInfo.Value;
         var timeout = device.Policy.Timeout * 1000; // Convert to milliseconds
 
@@ -244,7 +244,7 @@ public sealed class SnmpService : SnmpPolicyRoot.Snmp.ISnmpService
             oidToMonitor[monitor.Policy.Oid.TrimStart('.')] = monitor;
         }
 
-        // Step 3: Poll the device
+        // Poll the device
         SnmpConnectionInfo connInfo;
         if (device.Policy.Version == SnmpPolicyRoot.Snmp.SnmpVersion.V3)
         {
