@@ -457,7 +457,7 @@ public sealed class SnmpService : SnmpPolicyRoot.Snmp.ISnmpService
             SnmpPolicyRoot.Snmp.SnmpThresholdOperator.NotContains => value.IndexOf(thresholdArg, StringComparison.InvariantCulture) < 0,
             SnmpPolicyRoot.Snmp.SnmpThresholdOperator.Equal => string.Compare(value, thresholdArg, StringComparison.InvariantCulture) == 0,
             SnmpPolicyRoot.Snmp.SnmpThresholdOperator.NotEqual => string.Compare(value, thresholdArg, StringComparison.InvariantCulture) != 0,
-            var _ => null
+            _ => null
         };
     }
 
