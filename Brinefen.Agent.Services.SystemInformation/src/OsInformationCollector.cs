@@ -13,8 +13,8 @@ public abstract class OsInformationCollector : IOsInformationCollector
     {
         // DomainName comes from host-wide IP properties, not from any particular adapter, and can
         // be an empty string when no domain is set.
-        var adapter = IPGlobalProperties.GetIPGlobalProperties();
-        return Task.FromResult<string?>(adapter.DomainName);
+        var properties = IPGlobalProperties.GetIPGlobalProperties();
+        return Task.FromResult<string?>(properties.DomainName);
     }
 
     /// <summary>
