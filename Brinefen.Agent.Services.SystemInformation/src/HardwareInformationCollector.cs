@@ -378,7 +378,7 @@ public class HardwareInformationCollector : IHardwareInformationCollector
                 .Where(adapter => adapter.Name != "lo")
                 .Select(adapter =>
                 {
-                    var networkAdapterInfo = new NetworkAdapterInfo()
+                    return new NetworkAdapterInfo()
                     {
                         Name = adapter.Name,
                         Description = adapter.Description,
@@ -393,7 +393,6 @@ public class HardwareInformationCollector : IHardwareInformationCollector
                         Dns1 = adapter.DNSServerSearchOrderList?.FirstOrDefault()?.ToString(),
                         Dns2 = adapter.DNSServerSearchOrderList?.Skip(1).FirstOrDefault()?.ToString()
                     };
-                    return networkAdapterInfo;
                 }).ToArray();
         }
         catch (Exception ex)
