@@ -29,8 +29,7 @@ public class RamInfo : IRamInfo
         {
             if (Size.HasValue)
             {
-                var ceiling = (long)Math.Ceiling((double)Size.Value);
-                return $"{ceiling.ToGb()} GB";
+                return $"{Size.Value.ToGb()} GB";
             }
             return string.Empty;
         }
